@@ -1,0 +1,14 @@
+using IS.DaldeNia.Core.Data;
+using IS.DaldeNia.Core.Data.Constant;
+using System.Data.OleDb;
+
+namespace IS.DaldeNia.DAL.NSI.Reports.Interface
+{
+    public interface IReportRegisterAccessDAO
+    {
+
+        bool IsAccessToReportExist(long reportRegisterId, long inspectorateId);
+
+
+    }
+}
