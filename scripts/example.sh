@@ -1,0 +1,7 @@
+#!/usr/bin/env bash
+# Starts PostgreSQL and the SQL Server stand-in, builds the example and runs it under Mono.
+set -euo pipefail
+cd "$(dirname "$0")/.."
+scripts/start-services.sh
+dotnet build example -v q -nologo
+mono example/bin/Debug/net48/Example.exe

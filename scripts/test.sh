@@ -1,0 +1,6 @@
+#!/usr/bin/env bash
+# Starts PostgreSQL and the SQL Server stand-in, builds the library and runs the tests.
+set -euo pipefail
+cd "$(dirname "$0")/.."
+scripts/start-services.sh
+dotnet test tests

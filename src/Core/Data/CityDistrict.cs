@@ -1,0 +1,11 @@
+namespace IS.DaldeNia.Core.Data
+{
+    public class CityDistrict
+    {
+        public long Id { get; set; }
+
+        public string Name { get; set; }
+
+        public string Okato { get; set; }
+    }
+}

@@ -1,0 +1,11 @@
+namespace IS.DaldeNia.Core.Data
+{
+    public class IdentityDocumentType
+    {
+        public long Id { get; set; }
+
+        public string Name { get; set; }
+
+        public int? Code { get; set; }
+    }
+}

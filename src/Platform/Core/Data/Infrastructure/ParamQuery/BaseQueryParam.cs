@@ -1,0 +1,9 @@
+namespace IS.DaldeNia.Platform.Core.Data.Infrastructure.ParamQuery
+{
+    /// <summary>
+    /// Base of the filters that the DAOs' Get, Fetch and Count take.
+    /// </summary>
+    public class BaseQueryParam
+    {
+    }
+}

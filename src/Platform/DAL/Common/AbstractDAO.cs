@@ -1,0 +1,94 @@
+using System.Collections.Generic;
+using System.Data.Entity;
+using System.Linq;
+using IS.DaldeNia.Platform.Core.Data.Infrastructure.ParamQuery;
+
+namespace IS.DaldeNia.Platform.DAL.Common
+{
+    /// <summary>
+    /// Base DAO over one entity set of the unit of work.
+    /// </summary>
+    public abstract class AbstractDAO<T> : IAbstractDAO<T>, IAbstractDAO, IAbstractGetIdDAO<T>, IAbstractGetAllDAO
+        where T : class
+    {
+        /// <summary>
+        /// Cached list of a dictionary, shared by every DAO of the same entity; filled by Load.
+        /// </summary>
+        protected static List<T> _list;
+
+        protected readonly UnitOfWorkBase _unitOfWork;
+
+        protected AbstractDAO(UnitOfWorkBase unitOfWork)
+        {
+            _unitOfWork = unitOfWork;
+        }
+
+        protected DbSet<T> DbSet
+        {
+            get { return _unitOfWork.DbSet<T>(); }
+        }
+
+        /// <summary>
+        /// Gets the set of objects for the Get, Fetch and Count methods
+        /// </summary>
+        protected virtual IQueryable<T> DbSetView
+        {
+            get { return DbSet; }
+        }
+
+        protected virtual IQueryable<T> GetAllQueryMain(BaseQueryParam param)
+        {
+            return DbSetView;
+        }
+
+        public virtual List<T> GetAll()
+        {
+            return DbSetView.ToList();
+        }
+
+        public virtual T GetById(long id)
+        {
+            return DbSet.Find(id);
+        }
+
+        public virtual List<T> Get(BaseQueryParam param)
+        {
+            return GetAllQueryMain(param).ToList();
+        }
+
+        public virtual List<T> Fetch(BaseQueryParam param, int start, int limit)
+        {
+            return GetAllQueryMain(param).AsEnumerable().Skip(start).Take(limit).ToList();
+        }
+
+        public virtual int Count(BaseQueryParam param)
+        {
+            return GetAllQueryMain(param).Count();
+        }
+
+        public virtual T Add(T entity)
+        {
+            return DbSet.Add(entity);
+        }
+
+        public virtual void Delete(long id)
+        {
+            var entity = GetById(id);
+            if (entity != null)
+                Delete(entity);
+        }
+
+        public virtual void Delete(T entity)
+        {
+            if (_unitOfWork._context.Entry(entity).State == EntityState.Detached)
+                DbSet.Attach(entity);
+            DbSet.Remove(entity);
+        }
+
+        public virtual void DeleteAndCommit(T entity)
+        {
+            Delete(entity);
+            _unitOfWork.SaveChanges();
+        }
+    }
+}
