@@ -197,7 +197,6 @@ public sealed partial class Session
             if (!r.End && r.B() == 1) { int lvl = r.B(); Begin(w, lvl); }
             break;
           }
-        case 9: { var n = r.BVar(); Exec("SAVEPOINT " + Rw.Name(n)); break; }
       }
     }
     catch (Exception e) { WriteError(new Ctx { W = w }, e); }
@@ -275,11 +274,7 @@ public sealed partial class Session
     switch (n)
     {
       case Stmt s: Statement(s.T, ctx); break;
-      case Block b:
-        if (b.Catch == null) { foreach (var x in b.Body) Node(x, ctx); break; }
-        try { foreach (var x in b.Body) Node(x, ctx); }
-        catch (Exception) { if (inTx) { try { Exec("ROLLBACK"); } catch { } inTx = false; } foreach (var x in b.Catch) Node(x, ctx); }
-        break;
+      case Block b: foreach (var x in b.Body) Node(x, ctx); break;
       case IfNode f:
         var rw = new Rw(f.Cond, ctx.Lookup) { RowCount = ctx.RowCount, TranCount = inTx ? 1 : 0 };
         var cond = rw.Emit(0, f.Cond.Count);
@@ -327,8 +322,6 @@ CREATE AGGREGATE sum(integer) (SFUNC = int4pl, STYPE = integer);
 CREATE AGGREGATE sum(bigint) (SFUNC = int8pl, STYPE = bigint);
 CREATE OR REPLACE FUNCTION scope_identity() RETURNS numeric LANGUAGE plpgsql VOLATILE AS $$BEGIN RETURN lastval(); EXCEPTION WHEN others THEN RETURN NULL; END$$;
 CREATE OR REPLACE FUNCTION len(text) RETURNS integer LANGUAGE sql IMMUTABLE AS $$SELECT length(rtrim($1, ' '))$$;
-CREATE OR REPLACE FUNCTION datalength(text) RETURNS integer LANGUAGE sql IMMUTABLE AS 'SELECT 2 * length($1)';
-CREATE OR REPLACE FUNCTION datalength(bytea) RETURNS integer LANGUAGE sql IMMUTABLE AS 'SELECT octet_length($1)';
 CREATE OR REPLACE FUNCTION charindex(citext, citext) RETURNS integer LANGUAGE sql IMMUTABLE AS 'SELECT strpos($2, $1)';
 CREATE OR REPLACE FUNCTION charindex(citext, citext, integer) RETURNS integer LANGUAGE sql IMMUTABLE AS
 'SELECT CASE WHEN $3 <= 1 THEN strpos($2, $1) WHEN strpos(CAST(substr($2, $3) AS citext), $1) = 0 THEN 0 ELSE strpos(CAST(substr($2, $3) AS citext), $1) + $3 - 1 END';
@@ -337,29 +330,7 @@ CREATE OR REPLACE FUNCTION sysdatetime() RETURNS timestamp LANGUAGE sql STABLE A
 CREATE OR REPLACE FUNCTION getutcdate() RETURNS timestamp LANGUAGE sql STABLE AS $$SELECT CAST(now() AT TIME ZONE 'UTC' AS timestamp)$$;
 CREATE OR REPLACE FUNCTION sysutcdatetime() RETURNS timestamp LANGUAGE sql STABLE AS $$SELECT CAST(now() AT TIME ZONE 'UTC' AS timestamp)$$;
 CREATE OR REPLACE FUNCTION newid() RETURNS uuid LANGUAGE sql VOLATILE AS 'SELECT gen_random_uuid()';
-CREATE OR REPLACE FUNCTION space(integer) RETURNS text LANGUAGE sql IMMUTABLE AS $$SELECT repeat(' ', $1)$$;
 CREATE OR REPLACE FUNCTION round(double precision, integer) RETURNS double precision LANGUAGE sql IMMUTABLE AS 'SELECT CAST(round(CAST($1 AS numeric), $2) AS double precision)';
-CREATE OR REPLACE FUNCTION square(double precision) RETURNS double precision LANGUAGE sql IMMUTABLE AS 'SELECT $1 * $1';
-CREATE OR REPLACE FUNCTION db_name() RETURNS citext LANGUAGE sql STABLE AS 'SELECT CAST(current_database() AS citext)';
-CREATE OR REPLACE FUNCTION db_id(text) RETURNS integer LANGUAGE sql STABLE AS
-$$SELECT CAST(oid AS integer) FROM pg_database WHERE datname = CASE lower($1) WHEN 'master' THEN 'postgres' ELSE lower($1) END$$;
-CREATE OR REPLACE FUNCTION object_id(text, text DEFAULT NULL) RETURNS integer LANGUAGE sql STABLE AS $$
-WITH n AS (SELECT lower(regexp_replace(regexp_replace($1, '[\[\]""]', '', 'g'), '^.*\.', '')) AS v)
-SELECT COALESCE(
- (SELECT CAST(c.oid AS integer) FROM pg_class c, n WHERE c.relname = n.v AND c.relnamespace = 'public'::regnamespace AND c.relkind IN ('r','v','m','i') LIMIT 1),
- (SELECT CAST(p.oid AS integer) FROM pg_proc p, n WHERE p.proname = n.v AND p.pronamespace = 'public'::regnamespace LIMIT 1),
- (SELECT -1 FROM _tds_procs t, n WHERE t.name = n.v LIMIT 1))$$;
-CREATE OR REPLACE FUNCTION datediff(text, timestamp, timestamp) RETURNS integer LANGUAGE sql IMMUTABLE AS $$
-SELECT CAST(CASE $1
- WHEN 'year' THEN EXTRACT(year FROM $3) - EXTRACT(year FROM $2)
- WHEN 'quarter' THEN (EXTRACT(year FROM $3) - EXTRACT(year FROM $2)) * 4 + EXTRACT(quarter FROM $3) - EXTRACT(quarter FROM $2)
- WHEN 'month' THEN (EXTRACT(year FROM $3) - EXTRACT(year FROM $2)) * 12 + EXTRACT(month FROM $3) - EXTRACT(month FROM $2)
- WHEN 'week' THEN (CAST(date_trunc('week', $3 + interval '1 day') AS date) - CAST(date_trunc('week', $2 + interval '1 day') AS date)) / 7
- WHEN 'hour' THEN floor(EXTRACT(epoch FROM date_trunc('hour', $3) - date_trunc('hour', $2)) / 3600)
- WHEN 'minute' THEN floor(EXTRACT(epoch FROM date_trunc('minute', $3) - date_trunc('minute', $2)) / 60)
- WHEN 'second' THEN EXTRACT(epoch FROM date_trunc('second', $3) - date_trunc('second', $2))
- WHEN 'millisecond' THEN EXTRACT(epoch FROM $3 - $2) * 1000
- ELSE CAST($3 AS date) - CAST($2 AS date) END AS integer)$$;
 UPDATE pg_cast SET castcontext = 'a' WHERE castsource = 'integer'::regtype AND casttarget = 'boolean'::regtype;
 CREATE OR REPLACE FUNCTION _tds_v1() RETURNS integer LANGUAGE sql AS 'SELECT 1';
 ";

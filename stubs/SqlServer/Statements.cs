@@ -26,35 +26,14 @@ public sealed partial class Session
     switch (u0)
     {
       case "SET": Set(t, ctx); return;
-      case "DECLARE": Declare(t, ctx); return;
       case "PRINT": case "GRANT": case "DENY": case "REVOKE": case "DBCC": case "CHECKPOINT": return;
       case "RETURN": ctx.Stop = true; return;
-      case "USE":
-        {
-          int i = 1; string name = LastName(t, ref i);
-          if (!DbExists(PgName(name))) throw new SqlError(911, $"Database '{name}' does not exist. Make sure that the name is entered correctly.");
-          pg.Dispose(); pg = Open(PgName(name));
-          ctx.W.EnvChangeStr(1, t[1].T, db); db = t[1].T; return;
-        }
       case "BEGIN":
         if (u1 is "TRAN" or "TRANSACTION" or "DISTRIBUTED") { if (!inTx) Begin(ctx.W, 0); else Exec("SELECT 1"); Done(ctx, 0, false); }
         return;
       case "COMMIT": case "ROLLBACK":
-        if (u0 == "ROLLBACK" && t.Count > 2 && t[2].IsName && inTx) { Exec("ROLLBACK TO SAVEPOINT " + Rw.Name(t[2].T)); return; }
         if (inTx) End(ctx.W, u0 == "COMMIT");
         Done(ctx, 0, false); return;
-      case "SAVE": Exec("SAVEPOINT " + Rw.Name(t[^1].T)); return;
-      case "RAISERROR":
-        {
-          var rw = NewRw(t, ctx); int m = Parser.Match(t, 1);
-          string msg = Convert.ToString(Scalar("SELECT CAST(" + rw.Emit(2, FirstComma(t, 2, m)) + " AS text)", rw.Used));
-          throw new SqlError(50000, msg);
-        }
-      case "THROW":
-        {
-          var rw = NewRw(t, ctx); int c1 = FirstComma(t, 1, t.Count), c2 = FirstComma(t, c1 + 1, t.Count);
-          throw new SqlError(Convert.ToInt32(Scalar("SELECT " + rw.Emit(1, c1), rw.Used)), Convert.ToString(Scalar("SELECT CAST(" + rw.Emit(c1 + 1, c2) + " AS text)", rw.Used)));
-        }
       case "EXEC": case "EXECUTE": ExecStmt(t, ctx); return;
       case "TRUNCATE":
         {
@@ -72,8 +51,8 @@ public sealed partial class Session
           if (u0 != "DROP" && what == "VIEW") { CreateView(t, i + 1, ctx); Done(ctx, 0, false); return; }
           if (what == "DATABASE") { Database(u0, t, i + 1); Done(ctx, 0, false); return; }
           if (u0 == "CREATE" && what == "TABLE") { CreateTable(t, i + 1, ctx); Done(ctx, 0, false); return; }
-          if (what == "INDEX") { Index(u0, t, i, ctx); Done(ctx, 0, false); return; }
-          if (u0 == "ALTER" && what == "TABLE") { if (AlterTable(t, i + 1, ctx)) Done(ctx, 0, false); return; }
+          if (u0 == "CREATE" && what == "INDEX") { Index(t, i, ctx); Done(ctx, 0, false); return; }
+          if (u0 == "ALTER" && what == "TABLE") { AlterTable(t, ctx); Done(ctx, 0, false); return; }
           if (u0 == "DROP" && what is "PROC" or "PROCEDURE")
           {
             int j = i + 1; bool ifEx = K(t, j, "IF"); if (ifEx) j += 2;
@@ -112,24 +91,6 @@ public sealed partial class Session
       if (inTx) { try { Exec("SET TRANSACTION ISOLATION LEVEL " + iso); } catch (PostgresException) { } }
       return;
     }
-    if (u1 == "IDENTITY_INSERT" && K(t, t.Count - 1, "OFF"))
-    {
-      int i = 2; string tbl = LastName(t, ref i);
-      Exec($@"DO $$DECLARE c text; s text; BEGIN
-SELECT a.attname INTO c FROM pg_attribute a WHERE a.attrelid = '{tbl.Replace("'", "''")}'::regclass AND a.attidentity <> '' LIMIT 1;
-IF c IS NOT NULL THEN s := pg_get_serial_sequence('{tbl.Replace("'", "''")}', c);
-EXECUTE format('SELECT setval(%L, GREATEST((SELECT max(%I) FROM %I), 1))', s, c, '{tbl.Replace("'", "''")}'); END IF; END$$");
-      return;
-    }
-    if (t.Count > 2 && t[1].K == TK.Var && t[2].K == TK.Op)
-    {
-      var v = ctx.Lookup(t[1].T) ?? throw new SqlError(137, $"Must declare the scalar variable \"{t[1].T}\".");
-      int start = t[2].T == "=" ? 3 : 4;
-      var rw = NewRw(t, ctx);
-      string expr = rw.Emit(start, t.Count);
-      if (t[2].T != "=") expr = rw.Emit(1, 2) + " " + t[2].T + " " + expr;
-      Assign(v, expr, rw.Used);
-    }
   }
 
   void Assign(Var v, string expr, List<Var> used)
@@ -147,28 +108,6 @@ EXECUTE format('SELECT setval(%L, GREATEST((SELECT max(%I) FROM %I), 1))', s, c,
     float => NpgsqlTypes.NpgsqlDbType.Real, DateTime => NpgsqlTypes.NpgsqlDbType.Timestamp, Guid => NpgsqlTypes.NpgsqlDbType.Uuid,
     byte[] => NpgsqlTypes.NpgsqlDbType.Bytea, TimeSpan => NpgsqlTypes.NpgsqlDbType.Interval, _ => NpgsqlTypes.NpgsqlDbType.Unknown
   };
-
-  void Declare(List<Tok> t, Ctx ctx)
-  {
-    int i = 1;
-    while (i < t.Count)
-    {
-      var name = t[i].T; i++;
-      if (K(t, i, "AS")) i++;
-      if (K(t, i, "TABLE") || K(t, i, "CURSOR")) throw new NotSupportedException("table variables and cursors are not supported");
-      var type = Rw.Type(t, ref i);
-      var v = new Var { SqlType = type, Text = $"CAST(NULL AS {type})" };
-      ctx.Vars[name] = v;
-      if (i < t.Count && t[i].IsOp("="))
-      {
-        int e = FirstComma(t, i + 1, t.Count);
-        var rw = NewRw(t, ctx);
-        Assign(v, rw.Emit(i + 1, e), rw.Used);
-        i = e;
-      }
-      if (i < t.Count && t[i].IsOp(",")) i++;
-    }
-  }
 
   void Database(string verb, List<Tok> t, int i)
   {
@@ -197,8 +136,6 @@ EXECUTE format('SELECT setval(%L, GREATEST((SELECT max(%I) FROM %I), 1))', s, c,
   {
     var sb = new StringBuilder(Rw.Name(t[s].T));
     int k = s + 1;
-    if (K(t, k, "AS")) throw new NotSupportedException("computed columns are not supported");
-    bool rowver = K(t, k, "ROWVERSION") || K(t, k, "TIMESTAMP");
     sb.Append(' ').Append(Rw.Type(t, ref k));
     var rest = new List<Tok>();
     for (; k < e; k++)
@@ -215,12 +152,9 @@ EXECUTE format('SELECT setval(%L, GREATEST((SELECT max(%I) FROM %I), 1))', s, c,
         sb.Append(" GENERATED BY DEFAULT AS IDENTITY" + opt);
         continue;
       }
-      if (t[k].Is("NOT") && K(t, k + 1, "FOR") && K(t, k + 2, "REPLICATION")) { k += 2; continue; }
-      if (t[k].Is("SPARSE") || t[k].Is("FILESTREAM")) continue;
       rest.Add(t[k]);
     }
     if (rest.Count > 0) sb.Append(' ').Append(new Rw(rest, ctx.Lookup).Emit(0, rest.Count));
-    if (rowver) sb.Append(" DEFAULT '\\x0000000000000001'::bytea");
     return sb.ToString();
   }
 
@@ -252,50 +186,19 @@ EXECUTE format('SELECT setval(%L, GREATEST((SELECT max(%I) FROM %I), 1))', s, c,
   void CreateTable(List<Tok> t, int i, Ctx ctx)
   {
     string name = LastName(t, ref i);
-    if (name.StartsWith("#")) throw new NotSupportedException("temporary tables are not supported");
     int m = Parser.Match(t, i);
     Exec($"CREATE TABLE {Rw.Name(name)} ({string.Join(", ", Elements(t, i + 1, m, ctx))})");
   }
 
-  bool AlterTable(List<Tok> t, int i, Ctx ctx)
+  void AlterTable(List<Tok> t, Ctx ctx)
   {
-    string name = LastName(t, ref i);
-    if (K(t, i, "WITH")) i += 2;
-    if (K(t, i, "CHECK") || K(t, i, "NOCHECK")) return false;
-    string tbl = Rw.Name(name);
-    if (K(t, i, "ADD") && !(i + 1 < t.Count && t[i + 1].K == TK.Id && Constr.Contains(t[i + 1].U)))
-    {
-      Exec($"ALTER TABLE {tbl} " + string.Join(", ", Elements(t, i + 1, t.Count, ctx).Select(x => "ADD COLUMN " + x)));
-      return true;
-    }
-    if (K(t, i, "ALTER") && K(t, i + 1, "COLUMN"))
-    {
-      int k = i + 3; string col = Rw.Name(t[i + 2].T); string type = Rw.Type(t, ref k);
-      var sql = $"ALTER TABLE {tbl} ALTER COLUMN {col} TYPE {type} USING CAST({col} AS {type})";
-      for (; k < t.Count; k++)
-      {
-        if (t[k].Is("NOT") && K(t, k + 1, "NULL")) { sql += $", ALTER COLUMN {col} SET NOT NULL"; k++; }
-        else if (t[k].Is("NULL")) sql += $", ALTER COLUMN {col} DROP NOT NULL";
-      }
-      Exec(sql); return true;
-    }
     var l = Without(t, 0, t.Count, "ASC", "DESC");
-    var rw = new Rw(l, ctx.Lookup);
-    var s = rw.Statement();
-    if (K(t, i, "DROP") && K(t, i + 1, "CONSTRAINT") && !K(t, i + 2, "IF")) s = s.Replace(" constraint ", " CONSTRAINT IF EXISTS ");
-    Exec(s); return true;
+    Exec(new Rw(l, ctx.Lookup).Statement());
   }
 
-  void Index(string verb, List<Tok> t, int i, Ctx ctx)
+  void Index(List<Tok> t, int i, Ctx ctx)
   {
     int ni = i + 1; string idx = t[ni].T;
-    if (verb == "DROP")
-    {
-      int k = ni + 1; string tbl;
-      if (K(t, k, "ON")) { k++; tbl = LastName(t, ref k); }
-      else { var parts = new List<string>(); k = ni; while (k < t.Count && t[k].IsName) { parts.Add(t[k].T); k++; if (k < t.Count && t[k].IsOp(".")) k++; } tbl = parts[^2]; idx = parts[^1]; }
-      Exec($"DROP INDEX IF EXISTS {Rw.Name(tbl + "_" + idx)}"); return;
-    }
     int j = ni + 2; string table = LastName(t, ref j);
     var l = new List<Tok>(t);
     l[ni] = new Tok { K = TK.QId, T = table + "_" + idx };
@@ -309,12 +212,7 @@ EXECUTE format('SELECT setval(%L, GREATEST((SELECT max(%I) FROM %I), 1))', s, c,
     while (i < t.Count && !t[i].Is("AS")) i++;
     var rw = NewRw(t, ctx);
     var body = rw.Emit(i + 1, t.Count);
-    try { Exec($"CREATE OR REPLACE VIEW {Rw.Name(name)} AS {body}"); }
-    catch (PostgresException e) when (e.SqlState is "42P16" or "42809" && !inTx)
-    {
-      Exec($"DROP VIEW IF EXISTS {Rw.Name(name)} CASCADE");
-      Exec($"CREATE VIEW {Rw.Name(name)} AS {body}");
-    }
+    Exec($"CREATE OR REPLACE VIEW {Rw.Name(name)} AS {body}");
   }
 
   List<(string name, string type, int defA, int defB)> Params(List<Tok> t, ref int i, bool forFunc)
@@ -344,41 +242,29 @@ EXECUTE format('SELECT setval(%L, GREATEST((SELECT max(%I) FROM %I), 1))', s, c,
   {
     string name = LastName(t, ref i);
     var ps = Params(t, ref i, true);
-    if (!K(t, i, "RETURNS")) throw new NotSupportedException("function syntax");
-    i++;
+    if (!K(t, i, "RETURNS") || !K(t, i + 1, "TABLE")) throw new NotSupportedException("only inline table-valued functions are supported");
     string qn = Rw.Name(name);
     var sig = string.Join(", ", ps.Select(p => p.type + (p.defA >= 0 ? " DEFAULT " + new Rw(t, ctx.Lookup).Emit(p.defA, p.defB) : "")));
     Func<string, Var> byPos = n => { int k = ps.FindIndex(p => string.Equals(p.name, n, StringComparison.OrdinalIgnoreCase)); return k < 0 ? null : new Var { Text = "$" + (k + 1) }; };
-    if (K(t, i, "TABLE"))
-    {
-      while (i < t.Count && !t[i].Is("RETURN")) i++;
-      int a = i + 1, b = t.Count;
-      while (b > a && t[b - 1].IsOp(";")) b--;
-      if (t[a].IsOp("(") && Parser.Match(t, a) == b - 1) { a++; b--; }
-      var nulls = new Rw(t, n => { int k = ps.FindIndex(p => string.Equals(p.name, n, StringComparison.OrdinalIgnoreCase)); return k < 0 ? null : new Var { Text = $"CAST(NULL AS {ps[k].type})" }; });
-      Exec("DROP VIEW IF EXISTS pg_temp._tds_fn; CREATE TEMP VIEW _tds_fn AS " + nulls.Emit(a, b));
-      var cols = new List<string>();
-      using (var c = new NpgsqlCommand("SELECT attname, format_type(atttypid, atttypmod) FROM pg_attribute WHERE attrelid = 'pg_temp._tds_fn'::regclass AND attnum > 0 AND NOT attisdropped ORDER BY attnum", pg))
-      using (var rd = c.ExecuteReader()) while (rd.Read()) cols.Add(Rw.Name(rd.GetString(0)) + " " + rd.GetString(1));
-      Exec("DROP VIEW pg_temp._tds_fn");
-      var body = new Rw(t, byPos).Emit(a, b);
-      Exec($"DROP FUNCTION IF EXISTS {qn}");
-      Exec($"CREATE FUNCTION {qn}({sig}) RETURNS TABLE({string.Join(", ", cols)}) LANGUAGE sql STABLE AS $tdsfn$ {body} $tdsfn$");
-      return;
-    }
-    if (t[i].K == TK.Var) throw new NotSupportedException("multi-statement table-valued functions are not supported");
-    string rt = Rw.Type(t, ref i);
     while (i < t.Count && !t[i].Is("RETURN")) i++;
-    int e = t.Count; while (e > i && (t[e - 1].Is("END") || t[e - 1].IsOp(";"))) e--;
-    var expr = new Rw(t, byPos).Emit(i + 1, e);
+    int a = i + 1, b = t.Count;
+    while (b > a && t[b - 1].IsOp(";")) b--;
+    if (t[a].IsOp("(") && Parser.Match(t, a) == b - 1) { a++; b--; }
+    var nulls = new Rw(t, n => { int k = ps.FindIndex(p => string.Equals(p.name, n, StringComparison.OrdinalIgnoreCase)); return k < 0 ? null : new Var { Text = $"CAST(NULL AS {ps[k].type})" }; });
+    Exec("DROP VIEW IF EXISTS pg_temp._tds_fn; CREATE TEMP VIEW _tds_fn AS " + nulls.Emit(a, b));
+    var cols = new List<string>();
+    using (var c = new NpgsqlCommand("SELECT attname, format_type(atttypid, atttypmod) FROM pg_attribute WHERE attrelid = 'pg_temp._tds_fn'::regclass AND attnum > 0 AND NOT attisdropped ORDER BY attnum", pg))
+    using (var rd = c.ExecuteReader()) while (rd.Read()) cols.Add(Rw.Name(rd.GetString(0)) + " " + rd.GetString(1));
+    Exec("DROP VIEW pg_temp._tds_fn");
+    var body = new Rw(t, byPos).Emit(a, b);
     Exec($"DROP FUNCTION IF EXISTS {qn}");
-    Exec($"CREATE FUNCTION {qn}({sig}) RETURNS {rt} LANGUAGE sql STABLE AS $tdsfn$ SELECT CAST({expr} AS {rt}) $tdsfn$");
+    Exec($"CREATE FUNCTION {qn}({sig}) RETURNS TABLE({string.Join(", ", cols)}) LANGUAGE sql STABLE AS $tdsfn$ {body} $tdsfn$");
   }
 
   void CreateProc(List<Tok> t, int i)
   {
     string name = LastName(t, ref i);
-        if (i < t.Count && t[i].IsOp(";")) i++;
+    if (i < t.Count && t[i].IsOp(";")) i++;
     var ps = Params(t, ref i, false);
     var sb = new StringBuilder();
     foreach (var p in ps)
@@ -418,13 +304,6 @@ EXECUTE format('SELECT setval(%L, GREATEST((SELECT max(%I) FROM %I), 1))', s, c,
   {
     int i = 1;
     if (i + 1 < t.Count && t[i].K == TK.Var && t[i + 1].IsOp("=")) i += 2;
-    if (i < t.Count && t[i].IsOp("("))
-    {
-      int m = Parser.Match(t, i); var rw = NewRw(t, ctx);
-      var sql = Convert.ToString(Scalar("SELECT CAST(" + rw.Emit(i + 1, m) + " AS text)", rw.Used));
-      RunSql(sql, new Ctx { W = ctx.W, Rpc = ctx.Rpc });
-      return;
-    }
     string name = LastName(t, ref i);
     var args = new List<(string, Var)>();
     for (int s = i; s < t.Count;)

@@ -27,7 +27,7 @@ public sealed class Var
 public abstract class Node { }
 public sealed class Stmt : Node { public List<Tok> T; }
 public sealed class IfNode : Node { public List<Tok> Cond; public Node Then, Else; }
-public sealed class Block : Node { public List<Node> Body = new(); public List<Node> Catch; }
+public sealed class Block : Node { public List<Node> Body = new(); }
 
 public static class Lexer
 {
@@ -159,20 +159,9 @@ public static class Parser
     }
     if (f.Is("BEGIN") && i + 1 < t.Count && !(t[i + 1].Is("TRAN") || t[i + 1].Is("TRANSACTION") || t[i + 1].Is("DISTRIBUTED")))
     {
-      bool isTry = t[i + 1].Is("TRY");
-      i += isTry ? 2 : 1;
+      i++;
       var b = new Block();
       Body(t, ref i, b.Body);
-      if (isTry)
-      {
-        if (i < t.Count && t[i].Is("TRY")) i++;
-        if (i + 1 < t.Count && t[i].Is("BEGIN") && t[i + 1].Is("CATCH"))
-        {
-          i += 2; b.Catch = new();
-          Body(t, ref i, b.Catch);
-          if (i < t.Count && t[i].Is("CATCH")) i++;
-        }
-      }
       return b;
     }
     int st = i;
@@ -365,9 +354,6 @@ public sealed class Rw
             case "@@IDENTITY": Add("scope_identity()"); continue;
             case "@@TRANCOUNT": Add(TranCount.ToString()); continue;
             case "@@VERSION": Add("'SQL Server stand-in 11.0.2100.60 on PostgreSQL'"); continue;
-            case "@@SPID": Add("pg_backend_pid()"); continue;
-            case "@@ERROR": Add("0"); continue;
-            case "@@SERVERNAME": Add("'standin'"); continue;
           }
           var v = Lookup?.Invoke(t.T) ?? throw new SqlError(137, $"Must declare the scalar variable \"{t.T}\".");
           if (v.Text != null) Add(v.Text);
@@ -400,17 +386,11 @@ public sealed class Rw
       // identifiers and keywords
       if (u == "DBO" && i + 1 < b && T[i + 1].IsOp(".")) { i++; continue; }
       if (i + 3 < b && T[i + 1].IsOp(".") && T[i + 2].IsName && T[i + 2].U == "DBO") { i++; continue; }
-      if (u == "SYS" && i + 2 < b && T[i + 1].IsOp("."))
+      if (u == "SYS" && i + 2 < b && T[i + 1].IsOp(".") && T[i + 2].Is("DATABASES"))
       {
-        string what = T[i + 2].U; i += 2;
-        string q = what switch
-        {
-          "DATABASES" => "(SELECT CAST(datname AS citext) AS name, CAST(oid AS int) AS database_id, CAST('ONLINE' AS citext) AS state_desc FROM pg_database WHERE datallowconn)",
-          _ => "(SELECT CAST(c.relname AS citext) AS name, CAST(c.oid AS int) AS object_id, CAST(CASE c.relkind WHEN 'v' THEN 'V' ELSE 'U' END AS citext) AS type FROM pg_class c WHERE c.relnamespace = 'public'::regnamespace AND c.relkind IN ('r','v')"
-            + (what == "OBJECTS" ? " UNION ALL SELECT CAST(p.proname AS citext), CAST(p.oid AS int), CAST(CASE WHEN p.proretset THEN 'IF' ELSE 'FN' END AS citext) FROM pg_proc p WHERE p.pronamespace = 'public'::regnamespace" : what == "VIEWS" ? " AND c.relkind = 'v'" : what == "TABLES" ? " AND c.relkind = 'r'" : "") + ")"
-        };
-        Add(q);
-        if (!(i + 1 < b && (T[i + 1].Is("AS") || (T[i + 1].IsName && !NotAlias.Contains(T[i + 1].U))))) Add(what.ToLowerInvariant());
+        i += 2;
+        Add("(SELECT CAST(datname AS citext) AS name, CAST(oid AS int) AS database_id FROM pg_database WHERE datallowconn)");
+        if (!(i + 1 < b && (T[i + 1].Is("AS") || (T[i + 1].IsName && !NotAlias.Contains(T[i + 1].U))))) Add("databases");
         continue;
       }
       if (call)
@@ -427,7 +407,6 @@ public sealed class Rw
               if (Kw(m + 1, "OVER") && m + 2 < b) { int o = Parser.Match(T, m + 2); over = " OVER (" + Emit(m + 3, o) + ")"; m = o; }
               Add($"CAST(count({inner}){over} AS int)"); i = m; continue;
             }
-          case "COUNT_BIG": Add("count"); continue;
           case "YEAR": case "MONTH": case "DAY":
             Add($"CAST(EXTRACT({u.ToLowerInvariant()} FROM {Emit(i + 2, m)}) AS int)"); i = m; continue;
           case "DATEPART":
@@ -436,39 +415,24 @@ public sealed class Rw
               Add(p == "dow" ? $"(CAST(EXTRACT(dow FROM {x}) AS int) + 1)" : p == "millisecond" ? $"(CAST(EXTRACT(milliseconds FROM {x}) AS int) % 1000)" : $"CAST(EXTRACT({p} FROM {x}) AS int)");
               i = m; continue;
             }
-          case "DATENAME": Add($"CAST(EXTRACT({Date(T[args[0][0]].T)} FROM {E(args[1])}) AS citext)"); i = m; continue;
-          case "DATEADD":
-            {
-              string p = Date(T[args[0][0]].T), n = E(args[1]), x = E(args[2]);
-              if (p == "quarter") { p = "month"; n = $"3 * ({n})"; }
-              if (p == "doy" || p == "dow") p = "day";
-              Add($"(CAST({x} AS timestamp) + ({n}) * INTERVAL '1 {p}')"); i = m; continue;
-            }
-          case "DATEDIFF": case "DATEDIFF_BIG":
-            Add($"datediff('{Date(T[args[0][0]].T)}', CAST({E(args[1])} AS timestamp), CAST({E(args[2])} AS timestamp))"); i = m; continue;
-          case "CAST": case "TRY_CAST":
+          case "CAST":
             {
               int asAt = -1, d = 0;
               for (int k = i + 2; k < m; k++) { if (T[k].IsOp("(")) d++; else if (T[k].IsOp(")")) d--; else if (d == 0 && T[k].Is("AS")) asAt = k; }
               int ti = asAt + 1; string ty = Type(T, ref ti);
               Add($"CAST({Emit(i + 2, asAt)} AS {ty})"); i = m; continue;
             }
-          case "CONVERT": case "TRY_CONVERT":
+          case "CONVERT":
             {
               int ti = args[0][0]; string ty = Type(T, ref ti);
               Add(Conv(ty, E(args[1]), args.Count > 2 ? Emit(args[2][0], args[2][1]).Trim() : null)); i = m; continue;
             }
-          case "IIF": Add($"(CASE WHEN {E(args[0])} THEN {E(args[1])} ELSE {E(args[2])} END)"); i = m; continue;
           case "SERVERPROPERTY":
             {
               string p = args.Count > 0 ? T[args[0][0]].T.ToUpperInvariant() : "";
               Add(p switch { "ENGINEEDITION" => "3", "PRODUCTVERSION" => "'11.0.2100.60'", "EDITION" => "'Developer Edition (64-bit)'", "PRODUCTLEVEL" => "'RTM'", _ => "NULL" });
               i = m; continue;
             }
-          case "CHAR": case "NCHAR": Add("chr(" + Emit(i + 2, m) + ")"); i = m; continue;
-          case "REPLICATE": Add("repeat(" + string.Join(", ", args.Select(E)) + ")"); i = m; continue;
-          case "SUSER_SNAME": case "USER_NAME": case "SUSER_NAME": Add("'dbo'"); i = m; continue;
-          case "NEWSEQUENTIALID": Add("newid()"); i = m; continue;
         }
       }
       switch (u)

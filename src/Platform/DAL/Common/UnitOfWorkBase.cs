@@ -62,9 +62,9 @@ namespace IS.DaldeNia.Platform.DAL.Common
             return Convert.ToString(value, CultureInfo.InvariantCulture);
         }
 
-        public int ExecuteCommand(string sql, params object[] parameters)
+        public int ExecuteCommand(string sql)
         {
-            return _context.Database.ExecuteSqlCommand(sql, parameters);
+            return _context.Database.ExecuteSqlCommand(sql);
         }
 
         public int SaveChanges()
