@@ -36,9 +36,9 @@ namespace IS.DaldeNia.DAL.NSI
 
         public AddMarkRequestStatus GetLastStatusOfAddMarkRequest(long addMarkRequestId)
         {
-            // Sorting is ascending by AddDate, so FirstOrDefault yields the earliest status; null
+            // Sorting is descending by AddDate, so FirstOrDefault yields the newest status; null
             // when the request has no statuses.
-            AddMarkRequestStatus status = DbSet.Where(x => x.AddMarkRequest_Id == addMarkRequestId).OrderBy(x => x.AddDate).ToList().FirstOrDefault();
+            AddMarkRequestStatus status = DbSet.Where(x => x.AddMarkRequest_Id == addMarkRequestId).OrderByDescending(x => x.AddDate).ToList().FirstOrDefault();
             return status;
         }
 

@@ -7,7 +7,6 @@ using System.Text;
 using IS.DaldeNia.Core.Data;
 using IS.DaldeNia.Core.Data.Consts;
 using IS.DaldeNia.Core.Data.Domain.NSI.CarReferences;
-using IS.DaldeNia.Core.Data.Scheme;
 using IS.DaldeNia.DAL.Common;
 using IS.DaldeNia.Platform.Common;
 using IS.DaldeNia.Platform.Core.Data;

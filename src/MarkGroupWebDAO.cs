@@ -4,7 +4,6 @@ using System.Linq;
 using IS.DaldeNia.Core.Data;
 using IS.DaldeNia.Core.Data.Consts;
 using IS.DaldeNia.Core.Data.Domain;
-using IS.DaldeNia.Core.Data.Domain.NSI.Car;
 using IS.DaldeNia.Core.Data.Domain.NSI.CarReferences;
 using IS.DaldeNia.Platform.DAL.Common;
 using IS.DaldeNia.Platform.Core.Data.Infrastructure.ParamQuery;

@@ -9,6 +9,7 @@ using System.Data.SqlClient;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
+using IS.DaldeNia.Core.Data;
 using IS.DaldeNia.Platform.DAL.Common;
 
 namespace IS.DaldeNia.DAL.Common
@@ -92,6 +93,9 @@ namespace IS.DaldeNia.DAL.Common
                 modelBuilder.RegisterEntityType(type);
             modelBuilder.Types().Configure(c => c.ToTable(TableName(c.ClrType)));
             modelBuilder.Conventions.Add(new NavigationIdForeignKeyConvention());
+            // A mark keeps the request it was created by, apart from the requests that name it.
+            modelBuilder.Entity<Mark>().HasOptional(x => x.AddMarkRequest).WithMany().HasForeignKey(x => x.AddMarkRequest_Id);
+            modelBuilder.Entity<AddMarkRequest>().HasOptional(x => x.Mark).WithMany().HasForeignKey(x => x.Mark_Id);
         }
 
         private static string TableName(Type type)

@@ -1,3 +1,5 @@
+using IS.DaldeNia.Platform.Core.Data;
+
 namespace IS.DaldeNia.Platform.DAL.Common
 {
     /// <summary>
@@ -16,6 +18,10 @@ namespace IS.DaldeNia.Platform.DAL.Common
         public static long? Inspectorate_Id { get; set; }
 
         public static long? Inspector_Id { get; set; }
+
+        public static Inspectorate Inspectorate { get; set; }
+
+        public static Inspector Inspector { get; set; }
 
         /// <summary>
         /// The session works in the main inspectorate.

@@ -1,0 +1,18 @@
+namespace IS.DaldeNia.Core.Data.Consts
+{
+    /// <summary>
+    /// Ids of the top-level groups of the model tree (the children of the root group 1).
+    /// </summary>
+    public static class MarkGroupConsts
+    {
+        public const long Tractor = 2;
+
+        public const long Trailer = 3;
+
+        public const long RoadBuilding = 4;
+
+        public const long Agricultural = 5;
+
+        public const long Other = 6;
+    }
+}

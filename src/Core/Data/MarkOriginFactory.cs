@@ -1,0 +1,18 @@
+namespace IS.DaldeNia.Core.Data
+{
+    /// <summary>
+    /// A factory that makes a mark.
+    /// </summary>
+    public class MarkOriginFactory
+    {
+        public long Id { get; set; }
+
+        public long? Mark_Id { get; set; }
+
+        public virtual Mark Mark { get; set; }
+
+        public long? OriginFactory_Id { get; set; }
+
+        public virtual OriginFactory OriginFactory { get; set; }
+    }
+}

@@ -1,0 +1,11 @@
+using IS.DaldeNia.Platform.Core.Data;
+
+namespace IS.DaldeNia.Platform.DAL.Common
+{
+    public class InspectorateDAO : AbstractDAO<Inspectorate>
+    {
+        public InspectorateDAO(UnitOfWorkBase context) : base(context)
+        {
+        }
+    }
+}
