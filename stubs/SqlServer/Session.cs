@@ -12,7 +12,7 @@ namespace SqlServerStandIn;
 public sealed partial class Session
 {
   readonly TcpClient client; readonly Tds tds;
-  NpgsqlConnection pg; string db = "master";
+  NpgsqlConnection pg; string db = "master", home = "master";
   bool inTx, nocount; long txId; static long txSeq;
   string iso = "READ COMMITTED";
   static readonly HashSet<string> Ready = new(); static readonly object Gate = new();
@@ -75,6 +75,7 @@ public sealed partial class Session
   {
     if (inTx) { try { Exec("ROLLBACK"); } catch { } inTx = false; }
     nocount = false;
+    if (db != home) { pg.Dispose(); pg = Open(PgName(home)); db = home; }
   }
 
   void Prelogin()
@@ -94,7 +95,7 @@ public sealed partial class Session
     try
     {
       if (!DbExists(PgName(dbName))) throw new SqlError(4060, $"Cannot open database \"{dbName}\" requested by the login. The login failed.", 11);
-      pg = Open(PgName(dbName)); db = dbName;
+      pg = Open(PgName(dbName)); db = home = dbName;
     }
     catch (Exception e)
     {

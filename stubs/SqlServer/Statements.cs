@@ -35,6 +35,13 @@ public sealed partial class Session
         if (inTx) End(ctx.W, u0 == "COMMIT");
         Done(ctx, 0, false); return;
       case "EXEC": case "EXECUTE": ExecStmt(t, ctx); return;
+      case "USE":
+        {
+          string name = t[1].T;
+          if (!DbExists(PgName(name))) throw new SqlError(911, $"Database '{name}' does not exist. Make sure that the name is entered correctly.");
+          pg.Dispose(); pg = Open(PgName(name));
+          ctx.W.EnvChangeStr(1, name, db); db = name; return;
+        }
       case "TRUNCATE":
         {
           var rw = NewRw(t, ctx); Query(rw.Statement() + " RESTART IDENTITY", rw.Used, ctx, null, 0); return;
@@ -61,6 +68,12 @@ public sealed partial class Session
             c.Parameters.AddWithValue("n", n);
             if (c.ExecuteNonQuery() == 0 && !ifEx) throw new SqlError(3701, $"Cannot drop the procedure '{n}', because it does not exist or you do not have permission.");
             Done(ctx, 0, false); return;
+          }
+          if (u0 == "DROP" && what == "INDEX")
+          {
+            int j = i + 1; bool ifEx = K(t, j, "IF"); if (ifEx) j += 2;
+            string idx = t[j].T; j += 2;
+            Exec($"DROP INDEX {(ifEx ? "IF EXISTS " : "")}{Rw.Name(LastName(t, ref j) + "_" + idx)}"); Done(ctx, 0, false); return;
           }
           if (u0 == "DROP" && what is "TABLE" or "VIEW" or "FUNCTION") { var dr = NewRw(t, ctx); Exec(dr.Statement() + " CASCADE"); Done(ctx, 0, false); return; }
           if (what is "TRIGGER" or "USER" or "LOGIN" or "ROLE" or "SCHEMA" or "STATISTICS" or "FULLTEXT") return;

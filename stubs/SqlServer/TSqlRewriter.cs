@@ -399,6 +399,7 @@ public sealed class Rw
         switch (u)
         {
           case "ISNULL": Add("COALESCE(" + string.Join(", ", args.Select(E)) + ")"); i = m; continue;
+          case "OBJECT_ID": Add($"CAST(CAST(to_regclass(lower({E(args[0])})) AS oid) AS int)"); i = m; continue;
           case "COUNT":
             {
               string inner = Emit(i + 2, m);
@@ -478,6 +479,7 @@ public sealed class Rw
         case "CURRENT_TIMESTAMP": Add("LOCALTIMESTAMP"); continue;
         case "INSERT": Add("INSERT"); if (!Kw(i + 1, "INTO")) Add("INTO"); continue;
         case "DELETE": Add("DELETE"); if (!Kw(i + 1, "FROM") && i == a) Add("FROM"); continue;
+        case "FROM": if (T[a].Is("DELETE") && i > a + 1 && !Kw(a + 1, "FROM")) { Add("USING"); continue; } break;
         case "OUTPUT":
           {
             int k = i + 1, d = 0;
