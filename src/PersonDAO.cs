@@ -7,6 +7,7 @@ using IS.DaldeNia.Platform.DAL.Common;
 using IS.DaldeNia.Platform.Core.Data;
 using System.Data.Entity;
 using Person = IS.DaldeNia.Platform.Core.Data.Person;
+using Consts = IS.DaldeNia.Core.Data.Consts;
 
 namespace IS.DaldeNia.DAL.NSI
 {

@@ -2,18 +2,13 @@ namespace IS.DaldeNia.DAL.NSI
 {
     using System.Linq;
 
-    using IS.DaldeNia.Core.Data.Domain;
     using System;
     using System.Collections.Generic;
     using IS.DaldeNia.Core.Data;
     using IS.DaldeNia.Core.Data.Consts;
     using IS.DaldeNia.Core.Data.Dto;
-    using IS.DaldeNia.Core.Data.Helpers.UniversalSearch;
-    using IS.DaldeNia.DAL.Common.Filters;
-    using IS.DaldeNia.DAL.NSI.Searches;
     using IS.DaldeNia.Platform.Core.Data;
-    using IS.DaldeNia.Platform.Core.Data.Helpers;
-    using IS.DaldeNia.Platform.Core.Data.Infrastructure;
+    using IS.DaldeNia.Platform.Core.Data.Infrastructure.ParamQuery;
     using IS.DaldeNia.Platform.DAL.Common;
     using System.Data.Entity;
     using System.Net;
@@ -77,17 +72,17 @@ namespace IS.DaldeNia.DAL.NSI
             // EncodeNameForAttribute.
             xml += string.Format(@"<div {8} class=""derevo-row selectItem"" {7}>" +
                                   @"{6}<a ng-click= ""getPersonByAddress('{2}', '{3}', '{4}', '{5}')"" {0}><span ng-non-bindable>{1}</span></a>",
-                            (parent.Type == KladrType.administrative || parent.Type == KladrType.municipalDistrict) ||
-                            (parent.Type == KladrType.region) || (parent.Type == KladrType.regionDistrict) ||
-                            (parent.Type == KladrType.city) ? @"class=""derevo-folder""" : string.Empty,
+                            (parent.Type == KladrType.Все || parent.Type == KladrType.Район) ||
+                            (parent.Type == KladrType.Регион) || (parent.Type == KladrType.РайонРегиона) ||
+                            (parent.Type == KladrType.Город) ? @"class=""derevo-folder""" : string.Empty,
                             WebUtility.HtmlEncode(parent.Name),
                             parent.Id,
                             parent.ParentId,
                             parent.Type,
                             EncodeNameForAttribute(parent.Name),
-                            (parent.Type == KladrType.administrative || parent.Type == KladrType.municipalDistrict) ||
-                            (parent.Type == KladrType.region) || (parent.Type == KladrType.regionDistrict) ||
-                            (parent.Type == KladrType.city) ? @"<a class=""derevo-marker open""></a>" : string.Empty,
+                            (parent.Type == KladrType.Все || parent.Type == KladrType.Район) ||
+                            (parent.Type == KladrType.Регион) || (parent.Type == KladrType.РайонРегиона) ||
+                            (parent.Type == KladrType.Город) ? @"<a class=""derevo-marker open""></a>" : string.Empty,
                             string.Format("ng-click=\"displayToolbarInTree('{0}')\"", id),
                             string.Format("id=\"{0}\"", id));
 
@@ -172,25 +167,25 @@ namespace IS.DaldeNia.DAL.NSI
                 {
                     switch (address.Type)
                     {
-                        case KladrType.administrative:
+                        case KladrType.Все:
                             // The administrative level has no name filter and loads every person
                             // that passes the activity and inspectorate filters. Region is
                             // included because region-level nodes compare Region.Name.
                             persons = DbSet.Where(p => (p.IsActive || !onlyActivePerson) && (p.Inspectorate_Id == inspectorate_Id || inspectorate_Id == null)).Include(x => x.Region).ToList();
                             break;
-                        case KladrType.municipalDistrict:
+                        case KladrType.Район:
                             persons = DbSet.Where(p => p.District == address.Name && (p.IsActive || !onlyActivePerson) && (p.Inspectorate_Id == inspectorate_Id || inspectorate_Id == null)).Include(x => x.Region).ToList();
                             break;
-                        case KladrType.region:
+                        case KladrType.Регион:
                             persons = DbSet.Where(p => p.Region.Name == address.Name && (p.IsActive || !onlyActivePerson) && (p.Inspectorate_Id == inspectorate_Id || inspectorate_Id == null)).Include(x => x.Region).ToList();
                             break;
-                        case KladrType.regionDistrict:
+                        case KladrType.РайонРегиона:
                             persons = DbSet.Where(p => p.RegionDistrict == address.Name && (p.IsActive || !onlyActivePerson) && (p.Inspectorate_Id == inspectorate_Id || inspectorate_Id == null)).Include(x => x.Region).ToList();
                             break;
-                        case KladrType.city:
+                        case KladrType.Город:
                             persons = DbSet.Where(p => p.City == address.Name && (p.IsActive || !onlyActivePerson) && (p.Inspectorate_Id == inspectorate_Id || inspectorate_Id == null)).Include(x => x.Region).ToList();
                             break;
-                        case KladrType.village:
+                        case KladrType.Поселок:
                             persons = DbSet.Where(p => p.Village == address.Name && (p.IsActive || !onlyActivePerson) && (p.Inspectorate_Id == inspectorate_Id || inspectorate_Id == null)).Include(x => x.Region).ToList();
                             break;
                         default:
@@ -206,34 +201,34 @@ namespace IS.DaldeNia.DAL.NSI
                 {
                     switch (address.Type)
                     {
-                        case KladrType.administrative:
+                        case KladrType.Все:
                             // Applying the activity filter again changes nothing after the first
                             // query, but it is repeated for each level.
                             persons = persons.Where(
                             x =>
                             x.IsActive || !onlyActivePerson).ToList();
                             break;
-                        case KladrType.municipalDistrict:
+                        case KladrType.Район:
                             persons = persons.Where(
                                 x =>
                                 x.District == address.Name && (x.IsActive || !onlyActivePerson)).ToList();
                             break;
-                        case KladrType.region:
+                        case KladrType.Регион:
                             persons = persons.Where(
                                 x =>
                                 x.Region.Name == address.Name && (x.IsActive || !onlyActivePerson)).ToList();
                             break;
-                        case KladrType.regionDistrict:
+                        case KladrType.РайонРегиона:
                             persons = persons.Where(
                                 x =>
                                 x.RegionDistrict == address.Name && (x.IsActive || !onlyActivePerson)).ToList();
                             break;
-                        case KladrType.city:
+                        case KladrType.Город:
                             persons = persons.Where(
                                 x =>
                                 x.City == address.Name && (x.IsActive || !onlyActivePerson)).ToList();
                             break;
-                        case KladrType.village:
+                        case KladrType.Поселок:
                             persons = persons.Where(
                                 x =>
                                 x.Village == address.Name && (x.IsActive || !onlyActivePerson)).ToList();

@@ -9,6 +9,7 @@ using System.Data.SqlClient;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
+using IS.DaldeNia.Platform.Core.Data;
 using IS.DaldeNia.Platform.DAL.Common;
 
 namespace IS.DaldeNia.DAL.Common
@@ -24,7 +25,7 @@ namespace IS.DaldeNia.DAL.Common
         private static readonly HashSet<string> CheckedDatabases = new HashSet<string>();
 
         public UnitOfWork(bool lazyLoadingEnabled)
-            : base(new DaldeNiaContext(ConnectionString))
+            : base(ScopeConnection.NewContext(ConnectionString))
         {
             _context.Configuration.LazyLoadingEnabled = lazyLoadingEnabled;
             lock (CheckedDatabases)
@@ -45,7 +46,8 @@ namespace IS.DaldeNia.DAL.Common
                     DataSource = Current.ServerName,
                     InitialCatalog = Current.DatabaseName,
                     UserID = Current.DbAdminLogin,
-                    Password = Current.DbAdminPassword
+                    Password = Current.DbAdminPassword,
+                    Enlist = false
                 }.ConnectionString;
             }
         }
@@ -82,6 +84,11 @@ namespace IS.DaldeNia.DAL.Common
         {
         }
 
+        public DaldeNiaContext(System.Data.Common.DbConnection connection)
+            : base(connection, false)
+        {
+        }
+
         protected override void OnModelCreating(DbModelBuilder modelBuilder)
         {
             var entities = typeof(DaldeNiaContext).Assembly.GetTypes().Where(t => t.IsClass && t.Namespace != null
@@ -92,6 +99,8 @@ namespace IS.DaldeNia.DAL.Common
                 modelBuilder.RegisterEntityType(type);
             modelBuilder.Types().Configure(c => c.ToTable(TableName(c.ClrType)));
             modelBuilder.Conventions.Add(new NavigationIdForeignKeyConvention());
+            // Every person has a region (Region_Id is not nullable).
+            modelBuilder.Entity<Person>().HasRequired(x => x.Region).WithMany().HasForeignKey(x => x.Region_Id);
         }
 
         private static string TableName(Type type)

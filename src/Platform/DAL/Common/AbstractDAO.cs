@@ -90,5 +90,16 @@ namespace IS.DaldeNia.Platform.DAL.Common
             Delete(entity);
             _unitOfWork.SaveChanges();
         }
+
+        /// <summary>
+        /// Finds the row and deletes it through DeleteAndCommit(entity), so the checks of an
+        /// override run; an id that is not there deletes nothing.
+        /// </summary>
+        public void DeleteAndCommit(long id)
+        {
+            var entity = GetById(id);
+            if (entity != null)
+                DeleteAndCommit(entity);
+        }
     }
 }

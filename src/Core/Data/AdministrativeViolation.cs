@@ -1,0 +1,12 @@
+namespace IS.DaldeNia.Core.Data
+{
+    /// <summary>
+    /// An administrative violation of a person.
+    /// </summary>
+    public class AdministrativeViolation
+    {
+        public long Id { get; set; }
+
+        public long? Person_Id { get; set; }
+    }
+}

@@ -1,0 +1,16 @@
+using IS.DaldeNia.Platform.Core.Data;
+
+namespace IS.DaldeNia.Core.Data
+{
+    /// <summary>
+    /// A payment document charged to a person.
+    /// </summary>
+    public class PaymentDocument
+    {
+        public long Id { get; set; }
+
+        public long? Person_Id { get; set; }
+
+        public virtual Person Person { get; set; }
+    }
+}

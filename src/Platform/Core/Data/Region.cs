@@ -1,0 +1,9 @@
+namespace IS.DaldeNia.Platform.Core.Data
+{
+    public class Region
+    {
+        public long Id { get; set; }
+
+        public string Name { get; set; }
+    }
+}
