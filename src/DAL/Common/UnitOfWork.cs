@@ -10,6 +10,7 @@ using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
 using IS.DaldeNia.Core.Data;
+using IS.DaldeNia.Platform.Core.Data;
 using IS.DaldeNia.Platform.DAL.Common;
 
 namespace IS.DaldeNia.DAL.Common
@@ -25,7 +26,7 @@ namespace IS.DaldeNia.DAL.Common
         private static readonly HashSet<string> CheckedDatabases = new HashSet<string>();
 
         public UnitOfWork(bool lazyLoadingEnabled)
-            : base(new DaldeNiaContext(ConnectionString))
+            : base(ScopeConnection.NewContext(ConnectionString))
         {
             _context.Configuration.LazyLoadingEnabled = lazyLoadingEnabled;
             lock (CheckedDatabases)
@@ -46,7 +47,8 @@ namespace IS.DaldeNia.DAL.Common
                     DataSource = Current.ServerName,
                     InitialCatalog = Current.DatabaseName,
                     UserID = Current.DbAdminLogin,
-                    Password = Current.DbAdminPassword
+                    Password = Current.DbAdminPassword,
+                    Enlist = false
                 }.ConnectionString;
             }
         }
@@ -83,6 +85,11 @@ namespace IS.DaldeNia.DAL.Common
         {
         }
 
+        public DaldeNiaContext(System.Data.Common.DbConnection connection)
+            : base(connection, false)
+        {
+        }
+
         protected override void OnModelCreating(DbModelBuilder modelBuilder)
         {
             var entities = typeof(DaldeNiaContext).Assembly.GetTypes().Where(t => t.IsClass && t.Namespace != null
@@ -96,6 +103,8 @@ namespace IS.DaldeNia.DAL.Common
             // A mark keeps the request it was created by, apart from the requests that name it.
             modelBuilder.Entity<Mark>().HasOptional(x => x.AddMarkRequest).WithMany().HasForeignKey(x => x.AddMarkRequest_Id);
             modelBuilder.Entity<AddMarkRequest>().HasOptional(x => x.Mark).WithMany().HasForeignKey(x => x.Mark_Id);
+            // Every person has a region (Region_Id is not nullable).
+            modelBuilder.Entity<Person>().HasRequired(x => x.Region).WithMany().HasForeignKey(x => x.Region_Id);
         }
 
         private static string TableName(Type type)
