@@ -63,7 +63,7 @@ namespace IS.DaldeNia.DAL.NSI
         {
             if (addMarkRequest == null) return new List<MarkEngineModel>();
 
-            return DbSetView.Where(x => x.Mark.Id == addMarkRequest.Id && x.EngineModel.IsActive == true).ToList();
+            return DbSetView.Where(x => x.Mark.Id == addMarkRequest.Mark_Id && x.EngineModel.IsActive == true).ToList();
         }
 
         public void SetDefault(MarkEngineModel markEngineModel, Mark mark )

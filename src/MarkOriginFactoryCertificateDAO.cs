@@ -62,6 +62,8 @@ namespace IS.DaldeNia.DAL.NSI
 
             mofc.Certificate = cDAO.GetById(cer.Id);
             mofc.MarkOriginFactory = mofDAO.GetById(mofc.MarkOriginFactory.Id);
+            mofc.Certificate_Id = mofc.Certificate.Id;
+            mofc.MarkOriginFactory_Id = mofc.MarkOriginFactory.Id;
             this.Add(mofc);
             this._unitOfWork.SaveChanges();
 

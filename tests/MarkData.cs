@@ -1,8 +1,11 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using IS.DaldeNia.Core.Data;
 using IS.DaldeNia.Core.Data.Consts;
 using IS.DaldeNia.DAL.Common;
 using IS.DaldeNia.Platform.Core.Data;
+using IS.DaldeNia.Platform.Core.Data.Infrastructure.ParamQuery;
 
 namespace IS.DaldeNia.DAL.NSI.Tests
 {
@@ -46,6 +49,21 @@ namespace IS.DaldeNia.DAL.NSI.Tests
         public static Car Car(UnitOfWork uow, Mark mark, Inspectorate insp)
         {
             return Save(uow, new Car { Mark_Id = mark.Id, Inspectorate_Id = insp.Id, RegistrationDate = DateTime.Today.AddDays(-1) });
+        }
+
+        public static long[] Ids<T>(IEnumerable<T> rows, Func<T, long> id)
+        {
+            return rows.Select(id).OrderBy(x => x).ToArray();
+        }
+
+        public static Dictionary<string, SearchItem> SearchBy(string key, string value)
+        {
+            return new Dictionary<string, SearchItem> { { key, new SearchItem { Value = value } } };
+        }
+
+        public static Dictionary<string, string> SearchType(string key, string type)
+        {
+            return new Dictionary<string, string> { { key, type } };
         }
 
         public static T Save<T>(UnitOfWork uow, T entity) where T : class

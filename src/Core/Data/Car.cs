@@ -39,5 +39,10 @@ namespace IS.DaldeNia.Core.Data
         public bool IsArchive { get; set; }
 
         public bool HasNoCheckup { get; set; }
+
+        /// <summary>
+        /// The certificate of the mark's factory the car was registered under.
+        /// </summary>
+        public long? MarkOriginFactoryCertificate_Id { get; set; }
     }
 }

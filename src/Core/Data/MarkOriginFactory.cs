@@ -1,7 +1,7 @@
 namespace IS.DaldeNia.Core.Data
 {
     /// <summary>
-    /// A factory that makes a mark.
+    /// A factory that makes a mark; at most one per mark is the default.
     /// </summary>
     public class MarkOriginFactory
     {
@@ -14,5 +14,7 @@ namespace IS.DaldeNia.Core.Data
         public long? OriginFactory_Id { get; set; }
 
         public virtual OriginFactory OriginFactory { get; set; }
+
+        public bool IsDefault { get; set; }
     }
 }

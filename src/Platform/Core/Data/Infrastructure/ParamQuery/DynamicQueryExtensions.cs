@@ -2,12 +2,13 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
+using System.Linq.Expressions;
 using System.Reflection;
 
 namespace IS.DaldeNia.Platform.Core.Data.Infrastructure.ParamQuery
 {
     /// <summary>
-    /// Filtering and sorting of in-memory lists by property names, as the web grids send them.
+    /// Filtering and sorting of lists and queries by property names, as the web grids send them.
     /// </summary>
     public static class DynamicQueryExtensions
     {
@@ -36,18 +37,70 @@ namespace IS.DaldeNia.Platform.Core.Data.Infrastructure.ParamQuery
         }
 
         /// <summary>
+        /// The same filter composed into a query, so that it runs in the database and the query
+        /// goes on there (conditions on navigation properties included): a text property
+        /// contains the value ("eq": equals it), any other equals the value read from the text.
+        /// </summary>
+        public static IQueryable<T> WhereDynamic<T>(this IQueryable<T> source, IDictionary<string, SearchItem> searchBy, IDictionary<string, string> searchByType)
+        {
+            if (searchBy == null)
+                return source;
+            foreach (var search in searchBy.Where(x => x.Value != null && !string.IsNullOrEmpty(x.Value.Value)))
+            {
+                var x = Expression.Parameter(typeof(T), "x");
+                var member = Expression.Property(x, GetProperty(typeof(T), search.Key));
+                string type;
+                var equal = searchByType != null && searchByType.TryGetValue(search.Key, out type) && type == "eq";
+                var text = search.Value.Value;
+                Expression body;
+                if (member.Type != typeof(string))
+                    body = Expression.Equal(member, Expression.Constant(Convert.ChangeType(text, Nullable.GetUnderlyingType(member.Type) ?? member.Type, CultureInfo.InvariantCulture), member.Type));
+                else if (equal)
+                    body = Expression.Equal(member, Expression.Constant(text));
+                else
+                    body = Expression.Call(member, "Contains", null, Expression.Constant(text));
+                source = source.Where(Expression.Lambda<Func<T, bool>>(body, x));
+            }
+            return source;
+        }
+
+        /// <summary>
         /// Sorts by "Property", "Property DESC" or "Property:true" (true: descending); without a
         /// sort, by the default one.
         /// </summary>
         public static IEnumerable<T> OrderDynamic<T>(this IEnumerable<T> source, string sortBy, string defaultSortBy)
         {
-            var sort = string.IsNullOrWhiteSpace(sortBy) ? defaultSortBy : sortBy;
-            if (string.IsNullOrWhiteSpace(sort))
+            bool descending;
+            var property = GetSortProperty(typeof(T), sortBy, defaultSortBy, out descending);
+            if (property == null)
                 return source;
-            var parts = sort.Trim().Split(new[] { ' ', ':' }, StringSplitOptions.RemoveEmptyEntries);
-            var property = GetProperty(typeof(T), parts[0]);
-            var descending = parts.Length > 1 && (parts[1].Equals("desc", StringComparison.OrdinalIgnoreCase) || parts[1].Equals("true", StringComparison.OrdinalIgnoreCase));
             return descending ? source.OrderByDescending(x => property.GetValue(x)) : source.OrderBy(x => property.GetValue(x));
+        }
+
+        /// <summary>
+        /// The same sort composed into a query.
+        /// </summary>
+        public static IQueryable<T> OrderDynamic<T>(this IQueryable<T> source, string sortBy, string defaultSortBy)
+        {
+            bool descending;
+            var property = GetSortProperty(typeof(T), sortBy, defaultSortBy, out descending);
+            if (property == null)
+                return source;
+            var x = Expression.Parameter(typeof(T), "x");
+            var key = Expression.Lambda(Expression.Property(x, property), x);
+            return source.Provider.CreateQuery<T>(Expression.Call(typeof(Queryable), descending ? "OrderByDescending" : "OrderBy",
+                new[] { typeof(T), property.PropertyType }, source.Expression, Expression.Quote(key)));
+        }
+
+        private static PropertyInfo GetSortProperty(Type type, string sortBy, string defaultSortBy, out bool descending)
+        {
+            var sort = string.IsNullOrWhiteSpace(sortBy) ? defaultSortBy : sortBy;
+            descending = false;
+            if (string.IsNullOrWhiteSpace(sort))
+                return null;
+            var parts = sort.Trim().Split(new[] { ' ', ':' }, StringSplitOptions.RemoveEmptyEntries);
+            descending = parts.Length > 1 && (parts[1].Equals("desc", StringComparison.OrdinalIgnoreCase) || parts[1].Equals("true", StringComparison.OrdinalIgnoreCase));
+            return GetProperty(type, parts[0]);
         }
 
         private static PropertyInfo GetProperty(Type type, string name)
