@@ -1,5 +1,4 @@
 using IS.DaldeNia.Core.Data;
-using IS.DaldeNia.Core.Data.Constant;
 using System;
 using System.Collections.Generic;
 

@@ -1,5 +1,4 @@
 using IS.DaldeNia.Core.Data;
-using IS.DaldeNia.Core.Data.Constant;
 using System.Data.OleDb;
 
 namespace IS.DaldeNia.DAL.NSI.Reports.Interface

@@ -1,5 +1,4 @@
 using IS.DaldeNia.Core.Data;
-using IS.DaldeNia.Core.Data.Constant;
 using IS.DaldeNia.DAL.Common;
 using System.Collections.Generic;
 using System.Data.OleDb;
