@@ -468,6 +468,8 @@ public sealed class Rw
           if (i + 1 < b && T[i + 1].IsOp("(") && i + 2 < b && (Hints.Contains(T[i + 2].U) || (i + 3 < b && T[i + 3].IsOp("="))))
           { i = Parser.Match(T, i + 1); continue; }
           if (Kw(i + 1, "CHECK") || Kw(i + 1, "NOCHECK")) { i++; continue; }
+          // A common table expression may refer to itself in T-SQL; PostgreSQL wants RECURSIVE.
+          if (i + 2 < b && T[i + 1].IsName && Kw(i + 2, "AS")) { Add("WITH RECURSIVE"); continue; }
           break;
         case "OPTION": if (i + 1 < b && T[i + 1].IsOp("(")) { i = Parser.Match(T, i + 1); continue; } break;
         case "CLUSTERED": case "NONCLUSTERED": case "ROWGUIDCOL": continue;

@@ -1,3 +1,5 @@
+using System;
+
 namespace IS.DaldeNia.Core.Data
 {
     /// <summary>
@@ -10,5 +12,7 @@ namespace IS.DaldeNia.Core.Data
         public long? Person_Id { get; set; }
 
         public long? OfficialPerson_Id { get; set; }
+
+        public DateTime PrescriptionDate { get; set; }
     }
 }

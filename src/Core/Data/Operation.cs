@@ -14,5 +14,17 @@ namespace IS.DaldeNia.Core.Data
         public long OperationType_Id { get; set; }
 
         public DateTime OperationDate { get; set; }
+
+        /// <summary>
+        /// The car of a car operation (registration 8, deregistration 14).
+        /// </summary>
+        public long? Car_Id { get; set; }
+
+        public long? DeregistrationReason_Id { get; set; }
+
+        /// <summary>
+        /// The registration certificate (SVR) handed in at the operation.
+        /// </summary>
+        public string DiscardSvr { get; set; }
     }
 }

@@ -12,5 +12,12 @@ namespace IS.DaldeNia.Core.Data
         public long? Person_Id { get; set; }
 
         public virtual Person Person { get; set; }
+
+        /// <summary>
+        /// The operation paid for.
+        /// </summary>
+        public long? Operation_Id { get; set; }
+
+        public decimal Sum { get; set; }
     }
 }
