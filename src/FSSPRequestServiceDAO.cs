@@ -3,12 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Data.Entity;
 using IS.DaldeNia.Core.Data;
-using IS.DaldeNia.Core.Data.Consts.Reference;
 using IS.DaldeNia.Core.Data.Domain;
-using IS.DaldeNia.Core.Data.Domain.NSI.FSSPRequest;
-using IS.DaldeNia.Core.Data.Domain.NSI.UTM;
-using IS.DaldeNia.Core.Data.NSI.UTM;
-using IS.DaldeNia.Core.Data.UTM;
 using IS.DaldeNia.Platform.Common;
 using IS.DaldeNia.Platform.DAL.Common;
 using System.Linq.Expressions;
@@ -52,9 +47,9 @@ namespace IS.DaldeNia.DAL.NSI
                 && (fsspRequest.StatusType == Core.Data.Consts.NSI.FSSPRequestServiceConsts.SendToFssp
                     || fsspRequest.StatusType == Core.Data.Consts.NSI.FSSPRequestServiceConsts.GotSPI
                     || fsspRequest.StatusType == Core.Data.Consts.NSI.FSSPRequestServiceConsts.CancelProcessing))
-                return false;
+                return true;
 
-            return true;
+            return false;
         }
         public FSSPRequestService GetByExternalKey(string externalKey)
         {

@@ -4,7 +4,6 @@ namespace IS.DaldeNia.DAL.NSI
     using System.Linq;
     using IS.DaldeNia.Core.Data;
     using IS.DaldeNia.Core.Data.Dto;
-    using IS.DaldeNia.DAL.NSI.Searches;
     using IS.DaldeNia.Platform.DAL.Common;
     using System.Data.Entity;
     using IS.DaldeNia.Platform.Core.Data;

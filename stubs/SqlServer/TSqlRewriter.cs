@@ -399,6 +399,7 @@ public sealed class Rw
         switch (u)
         {
           case "ISNULL": Add("COALESCE(" + string.Join(", ", args.Select(E)) + ")"); i = m; continue;
+          case "ISNUMERIC": Add($@"(CASE WHEN CAST({E(args[0])} AS text) ~ '^\s*[-+]?([0-9]+\.?[0-9]*|\.[0-9]+)\s*$' THEN 1 ELSE 0 END)"); i = m; continue;
           case "OBJECT_ID": Add($"CAST(CAST(to_regclass(lower({E(args[0])})) AS oid) AS int)"); i = m; continue;
           case "COUNT":
             {

@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+
 namespace IS.DaldeNia.Core.Data
 {
     /// <summary>
@@ -8,5 +10,7 @@ namespace IS.DaldeNia.Core.Data
         public long Id { get; set; }
 
         public long? Person_Id { get; set; }
+
+        public virtual ICollection<PaidAction> PaidAction { get; set; }
     }
 }

@@ -41,6 +41,15 @@ namespace IS.DaldeNia.Platform.DAL.Common
             return DbSetView;
         }
 
+        /// <summary>
+        /// Wraps a query for one page: rows start + 1 to start + limit in the given sort, Id
+        /// breaking ties.
+        /// </summary>
+        protected static string GetPaging(string s, int start, int limit, string sort)
+        {
+            return string.Format("select * from (select row_number() over(order by " + sort + ", Id) as _pagenumber, t.* from ({0}) t) q where _pagenumber between {1} and {2} order by " + sort, s, start + 1, start + limit);
+        }
+
         public virtual List<T> GetAll()
         {
             return DbSetView.ToList();

@@ -8,8 +8,6 @@ namespace IS.DaldeNia.Core.Data.Infrastructure.ParamQuery
     /// </summary>
     public class AccidentQueryParam : BaseQueryParam
     {
-        public long? inspectorate_Id { get; set; }
-
         public DateTime? StartDate { get; set; }
 
         public DateTime? EndDate { get; set; }

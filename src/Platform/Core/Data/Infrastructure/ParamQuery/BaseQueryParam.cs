@@ -5,5 +5,6 @@ namespace IS.DaldeNia.Platform.Core.Data.Infrastructure.ParamQuery
     /// </summary>
     public class BaseQueryParam
     {
+        public long? inspectorate_Id { get; set; }
     }
 }
