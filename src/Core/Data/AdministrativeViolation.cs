@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 
 namespace IS.DaldeNia.Core.Data
 {
@@ -30,5 +31,7 @@ namespace IS.DaldeNia.Core.Data
         /// The solution of the protocol (ProtocolSolutionConsts).
         /// </summary>
         public long? ProtocolSolution_Id { get; set; }
+
+        public virtual ICollection<PaidAction> PaidAction { get; set; }
     }
 }
