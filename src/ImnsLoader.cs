@@ -1399,6 +1399,7 @@ namespace IS.DaldeNia.DAL.NSI
                     updatedExcludeFieldsStr.Add("MessageId");
                     updatedExcludeFieldsStr.Add("RecordEditType");
                     updatedExcludeFieldsStr.Add("Document_Id");
+                    updatedExcludeFieldsStr.Add("FileName");
                     foreach(string exclude in updatedExcludeFieldsStr)
                     {
                         PropertyInfo excludeProp = listProperties.Where(x => x.Name == exclude).FirstOrDefault();

@@ -5,6 +5,16 @@ namespace IS.DaldeNia.Core.Data.Consts
     /// </summary>
     public static class MarkGroupConsts
     {
+        /// <summary>
+        /// The root group; the tax-service export (ImnsLoader) climbs a car's group up to it or to
+        /// SelfPropelled, Tractor, Trailer or SemiTrailer.
+        /// </summary>
+        public const long Main = 1;
+
+        public const long SelfPropelled = 7;
+
+        public const long SemiTrailer = 8;
+
         public const long Tractor = 2;
 
         public const long Trailer = 3;

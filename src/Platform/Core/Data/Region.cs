@@ -5,5 +5,9 @@ namespace IS.DaldeNia.Platform.Core.Data
         public long Id { get; set; }
 
         public string Name { get; set; }
+
+        public int? Code { get; set; }
+
+        public bool? IsActive { get; set; }
     }
 }
