@@ -105,7 +105,7 @@ namespace IS.DaldeNia.DAL.NSI
 
             if (createId != null) // если есть createId
             {
-                var personViewQueryStringForCreateId = GetPersonViewQueryWithPaging(string.Empty, string.Empty, string.Empty, queryType, string.Empty);
+                var personViewQueryStringForCreateId = GetPersonViewQueryWithPaging(string.Empty, string.Empty, string.Empty, queryType, string.Empty, null, null);
                 var queryForCreateId = string.Concat(@"SELECT 0 as _pagenumber, ", personViewQueryStringForCreateId.Remove(0, 7),
                     string.Format(" AND Id = {0}", createId));
 

@@ -14,7 +14,7 @@ namespace IS.DaldeNia.DAL.NSI.Tests
     {
         private static long _number = 5000000;
 
-        private static Region AddRegion(DAL.Common.UnitOfWork uow, out long inspectorate)
+        internal static Region AddRegion(DAL.Common.UnitOfWork uow, out long inspectorate)
         {
             var region = uow.DbSet<Region>().Add(new Region { Name = TestDatabase.Unique("Регион") });
             var added = uow.DbSet<Inspectorate>().Add(new Inspectorate { Name = region.Name });
@@ -23,7 +23,7 @@ namespace IS.DaldeNia.DAL.NSI.Tests
             return region;
         }
 
-        private static PhysicalPerson Physical(Region region, string surname, long? number = null, long? inspectorate = null)
+        internal static PhysicalPerson Physical(Region region, string surname, long? number = null, long? inspectorate = null)
         {
             return new PhysicalPerson
             {
@@ -32,12 +32,12 @@ namespace IS.DaldeNia.DAL.NSI.Tests
             };
         }
 
-        private static JuridicalPerson Juridical(Region region, string name, long? number = null)
+        internal static JuridicalPerson Juridical(Region region, string name, long? number = null)
         {
             return new JuridicalPerson { Region_Id = region.Id, Name = name, Fullname = name, Number = number ?? ++_number, IsActive = true };
         }
 
-        private static T Save<T>(DAL.Common.UnitOfWork uow, T person, Action<T> set = null) where T : Person
+        internal static T Save<T>(DAL.Common.UnitOfWork uow, T person, Action<T> set = null) where T : Person
         {
             set?.Invoke(person);
             uow.DbSet<T>().Add(person);

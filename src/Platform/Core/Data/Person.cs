@@ -35,6 +35,8 @@ namespace IS.DaldeNia.Platform.Core.Data
 
         public string Village { get; set; }
 
+        public string OkatoCode { get; set; }
+
         public string Inn { get; set; }
 
         public string Name { get; set; }
