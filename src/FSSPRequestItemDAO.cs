@@ -7,7 +7,6 @@ using System.Data.SqlClient;
 using IS.DaldeNia.Core.Data;
 using IS.DaldeNia.DAL.Common;
 using IS.DaldeNia.Platform.Core.Data;
-using IS.DaldeNia.Platform.Core.Data.Infrastructure.Sorting;
 using IS.DaldeNia.Platform.DAL.Common;
 using IS.DaldeNia.Core.Data.Consts;
 using IS.DaldeNia.Platform.Core.Data.Infrastructure.ParamQuery;
@@ -562,10 +561,13 @@ namespace IS.DaldeNia.DAL.NSI
                 var mainDAO = new FSSPReplyCarDAO(uow);
 
                 var personNumber = _unitOfWork.ExecuteQuery<long>("SELECT TOP(1) Number FROM PersonSet WHERE Id = {0}", fsspReplyItem.Person_Id).FirstOrDefault();
-                // Starts as not completed, with a "debtor not found" comment, so every early
-                // return below leaves a negative rating.
+                // A debtor missing from the register starts as not completed, with a "debtor not
+                // found" comment, which the check after the machines keeps.
+                if (personNumber == 0)
+                {
                 fsspReplyItem.DecisionNoteType_Id = DecisionNoteTypeConsts.NotCompleted;
                 fsspReplyItem.DecisionNoteComment = string.Format("Должник {0} не найден", fsspReplyItem.FSSPRequestItem.Name);
+                }
                 var cars = new List<CarView>();
 
                 var items = new List<FSSPRequestItem>();

@@ -1,6 +1,7 @@
 using IS.DaldeNia.Core.Data;
 using IS.DaldeNia.Platform.DAL.Common;
 using IS.DaldeNia.Platform.DAL.Common.DAL.Abstract;
+using IS.DaldeNia.Core.Data.Infrastructure.ParamQuery.NSI.FSSP;
 using IS.DaldeNia.Platform.Core.Data.Infrastructure.ParamQuery;
 using System.Data.SqlClient;
 

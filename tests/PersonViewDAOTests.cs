@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using IS.DaldeNia.Core.Data;
+using IS.DaldeNia.Core.Data.UTM;
 using IS.DaldeNia.DAL.Common;
 using IS.DaldeNia.DAL.NSI.CarReferences;
 using IS.DaldeNia.Platform.Core.Data;
@@ -136,7 +137,10 @@ namespace IS.DaldeNia.DAL.NSI.Tests
                 Assert.Equal(d.Phys.Id, dao.Get(new GISGMPChargeView { Id = charge.Id }).Id);
                 Assert.Null(dao.Get(new GISGMPPaymentView { Id = payment.Id }));
                 Assert.Equal(d.Phys.Id, dao.GetPersonIdByCar_Id(d.Car.Id, d.Insp.Id));
-                Assert.Null(dao.GetPersonByCertificate("АА 000000"));
+                var serie = TestDatabase.Unique("С");
+                MarkData.Save(uow, new Utm { Person_Id = d.Phys.Id, Serie = serie, Number = 123, IssueDate = DateTime.Today });
+                Assert.Equal(d.Phys.Id, dao.GetPersonByCertificate(serie + " 000123").Id);
+                Assert.Null(dao.GetPersonByCertificate(serie + " 000000"));
                 Assert.Equal(d.Jur.Id, dao.GetPersonByOperationId(operation.Id).Id);
             }
         }

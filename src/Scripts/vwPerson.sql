@@ -7,7 +7,7 @@ AS
 SELECT p.Id, p.Number, p.Version, p.IsActive, p.Inspectorate_Id, i.Code AS InspectorateCode, i.Name AS InspectorateName,
     CAST(CASE WHEN ph.Id IS NOT NULL THEN 1 WHEN j.Id IS NOT NULL THEN 2 END AS bigint) AS PersonGroup_Id,
     CASE WHEN j.Id IS NOT NULL THEN N'ЮЛ' ELSE ppt.Name END AS PersonGroupName,
-    ph.PhysicalPersonType_Id, p.ActivityType_Id, p.Name, ph.Surname, ph.Firstname, ph.Middlename, ph.BirthDate,
+    ph.PhysicalPersonType_Id, p.ActivityType_Id, p.Name, ISNULL(ph.NameForFssp, j.NameForFssp) AS NameForFssp, ph.Surname, ph.Firstname, ph.Middlename, ph.BirthDate,
     p.Inn, j.Ogrn, j.Kpp, p.OkatoCode, p.Note, j.JuridicalPersonSubsidiary_Id AS JuridicalPersonParentCompany_Id,
     r.Name AS Region, p.RegionDistrict, p.City, p.District, p.Village,
     r.Name + ISNULL(N', ' + p.RegionDistrict, N'') + ISNULL(N', ' + p.City, N'') + ISNULL(N', ' + p.District, N'') + ISNULL(N', ' + p.Village, N'') AS Address,
@@ -54,12 +54,13 @@ INNER JOIN PersonSet p ON p.Id = pl.Id
 LEFT JOIN IdentityDocumentTypeSet et ON et.Id = p.EmpoweredIdentityDocumentType_Id
 GO
 
--- The whole card of a person.
+-- The whole card of a person, with the serie and number of the newest tractor-driver licence.
 CREATE VIEW vwPerson
 AS
 SELECT plf.*,
     CAST(NULL AS int) AS RegisteredAttractionCount, CAST(NULL AS int) AS ArchivedAttractionCount, CAST(NULL AS int) AS TempRegistrationCount,
-    CAST(NULL AS nvarchar(50)) AS CertificateSerieNumber, CAST(NULL AS nvarchar(50)) AS TempCertificateSerieNumber,
+    (SELECT TOP 1 u.Serie + ' ' + RIGHT('000000' + CAST(u.Number AS nvarchar(10)), 6) FROM UtmSet u WHERE u.Person_Id = plf.Id ORDER BY u.IssueDate DESC) AS CertificateSerieNumber,
+    CAST(NULL AS nvarchar(50)) AS TempCertificateSerieNumber,
     CAST(NULL AS nvarchar(50)) AS TimeResolutionSerieNumber, CAST(NULL AS nvarchar(50)) AS DriverLicense,
     CAST(NULL AS bit) AS IsInConstraint, CAST(NULL AS bit) AS IsInMortgage, CAST(NULL AS bit) AS IsInLeasing,
     CAST(NULL AS bit) AS IsLost, CAST(NULL AS bit) AS IsOverdue, CAST(NULL AS bit) AS IsNotValid, CAST(NULL AS bit) AS GuardControl,

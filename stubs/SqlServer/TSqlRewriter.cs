@@ -238,7 +238,7 @@ public sealed class Rw
 
   public Rw(List<Tok> t, Func<string, Var> lookup) { T = t; Lookup = lookup; }
 
-  static readonly HashSet<string> NotAlias = new() { "WHERE", "ON", "JOIN", "INNER", "LEFT", "RIGHT", "FULL", "CROSS", "OUTER", "GROUP", "ORDER", "HAVING", "UNION", "EXCEPT", "INTERSECT", "WITH", "OPTION", "SELECT", "FROM", "AS", "SET", "VALUES", "INTO", "WHEN", "THEN", "ELSE", "END", "AND", "OR", "NOT", "OFFSET", "FETCH", "FOR", "OUTPUT", "PIVOT", "UNPIVOT", "USING" };
+  static readonly HashSet<string> NotAlias = new() { "WHERE", "ON", "JOIN", "INNER", "LEFT", "RIGHT", "FULL", "CROSS", "OUTER", "APPLY", "GROUP", "ORDER", "HAVING", "UNION", "EXCEPT", "INTERSECT", "WITH", "OPTION", "SELECT", "FROM", "AS", "SET", "VALUES", "INTO", "WHEN", "THEN", "ELSE", "END", "AND", "OR", "NOT", "OFFSET", "FETCH", "FOR", "OUTPUT", "PIVOT", "UNPIVOT", "USING" };
   static readonly HashSet<string> Hints = new() { "NOLOCK", "ROWLOCK", "UPDLOCK", "READPAST", "HOLDLOCK", "READUNCOMMITTED", "READCOMMITTED", "TABLOCK", "TABLOCKX", "PAGLOCK", "XLOCK", "NOWAIT", "SERIALIZABLE", "INDEX", "FORCESEEK", "REPEATABLEREAD", "SNAPSHOT" };
   static readonly HashSet<string> PgReserved = new() { "array", "both", "leading", "trailing", "placing", "returning", "symmetric", "variadic", "analyse", "analyze", "do", "lateral", "window", "verbose", "limit" };
 

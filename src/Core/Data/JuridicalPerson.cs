@@ -9,6 +9,12 @@ namespace IS.DaldeNia.Core.Data
         public string Ogrn { get; set; }
 
         /// <summary>
+        /// The name as the bailiff service's requests are matched on: upper case, without spaces,
+        /// quotes, brackets, dashes and the like, Ё as Е.
+        /// </summary>
+        public string NameForFssp { get; set; }
+
+        /// <summary>
         /// The organisation type of the person has been changed.
         /// </summary>
         public bool OrganizationTypeChange { get; set; }

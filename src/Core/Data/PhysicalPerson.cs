@@ -13,6 +13,12 @@ namespace IS.DaldeNia.Core.Data
 
         public DateTime? BirthDate { get; set; }
 
+        /// <summary>
+        /// The name as the bailiff service's requests are matched on: upper case, without spaces,
+        /// quotes, brackets, dashes and the like, Ё as Е.
+        /// </summary>
+        public string NameForFssp { get; set; }
+
         public string IdentityDocumentNumber { get; set; }
 
         public DateTime? IdentityDocumentIssueDate { get; set; }

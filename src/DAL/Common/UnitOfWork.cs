@@ -105,6 +105,14 @@ namespace IS.DaldeNia.DAL.Common
             modelBuilder.Entity<AddMarkRequest>().HasOptional(x => x.Mark).WithMany().HasForeignKey(x => x.Mark_Id);
             // Every person has a region (Region_Id is not nullable).
             modelBuilder.Entity<Person>().HasRequired(x => x.Region).WithMany().HasForeignKey(x => x.Region_Id);
+            // A reply keeps the key of the request it answers, and so do its items, cars and licence.
+            modelBuilder.Entity<FSSPRequest>().HasOptional(x => x.FSSPReply).WithOptionalPrincipal().Map(m => m.MapKey("FSSPRequest_Id"));
+            modelBuilder.Entity<FSSPRequestItem>().HasOptional(x => x.FSSPReplyItem).WithOptionalPrincipal(x => x.FSSPRequestItem).Map(m => m.MapKey("FSSPRequestItem_Id"));
+            modelBuilder.Entity<FSSPRequestItem>().HasMany(x => x.FSSPRequestItemCar).WithRequired().Map(m => m.MapKey("FSSPRequestItem_Id"));
+            modelBuilder.Entity<FSSPRequestItem>().HasRequired(x => x.FSSPRequest).WithMany(x => x.FSSPRequestItem).HasForeignKey(x => x.FSSPRequest_Id);
+            modelBuilder.Entity<FSSPReplyCar>().HasRequired(x => x.FSSPReplyItem).WithMany(x => x.FSSPReplyCar).HasForeignKey(x => x.FSSPReplyItem_Id);
+            modelBuilder.Entity<FSSPRequestItemCar>().HasOptional(x => x.FSSPReplyCar).WithOptionalPrincipal(x => x.FSSPRequestItemCar).Map(m => m.MapKey("FSSPRequestItemCar_Id"));
+            modelBuilder.Entity<FSSPReplyItem>().HasOptional(x => x.FSSPReplyUtm).WithOptionalPrincipal(x => x.FSSPReplyItem).Map(m => m.MapKey("FSSPReplyItem_Id")).WillCascadeOnDelete();
         }
 
         private static string TableName(Type type)

@@ -24,5 +24,14 @@ namespace IS.DaldeNia.Core.Data.Consts
         public const long Agricultural = 5;
 
         public const long Other = 6;
+
+        /// <summary>
+        /// The combine harvester groups inside Agricultural: grain, forage and potato.
+        /// </summary>
+        public const long KombineZ = 9;
+
+        public const long KombineK = 10;
+
+        public const long KombineP = 11;
     }
 }

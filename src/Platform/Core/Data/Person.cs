@@ -43,6 +43,15 @@ namespace IS.DaldeNia.Platform.Core.Data
 
         public string Fullname { get; set; }
 
+        /// <summary>
+        /// The address as the register shows it: region (when loaded), district, city, area and
+        /// village, those that are set.
+        /// </summary>
+        public string FullAddress
+        {
+            get { return string.Join(", ", new[] { Region?.Name, RegionDistrict, City, District, Village }.Where(x => !string.IsNullOrEmpty(x))); }
+        }
+
         public string Note { get; set; }
 
         public long? ActivityType_Id { get; set; }

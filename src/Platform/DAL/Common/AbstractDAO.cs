@@ -75,6 +75,14 @@ namespace IS.DaldeNia.Platform.DAL.Common
             return GetAllQueryMain(param).Count();
         }
 
+        /// <summary>
+        /// A new entity of the set (a proxy when the context makes them), not yet added.
+        /// </summary>
+        public virtual T Create()
+        {
+            return DbSet.Create();
+        }
+
         public virtual T Add(T entity)
         {
             return DbSet.Add(entity);
@@ -90,7 +98,15 @@ namespace IS.DaldeNia.Platform.DAL.Common
         public virtual void Delete(T entity)
         {
             if (_unitOfWork._context.Entry(entity).State == EntityState.Detached)
-                DbSet.Attach(entity);
+            {
+                // An entity carrying only the key stands for the one the context may already track.
+                var id = typeof(T).GetProperty("Id");
+                var tracked = id == null ? null : DbSet.Local.FirstOrDefault(x => Equals(id.GetValue(x), id.GetValue(entity)));
+                if (tracked != null)
+                    entity = tracked;
+                else
+                    DbSet.Attach(entity);
+            }
             DbSet.Remove(entity);
         }
 

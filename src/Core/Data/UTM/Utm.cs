@@ -1,6 +1,6 @@
 using System;
 
-namespace IS.DaldeNia.Core.Data
+namespace IS.DaldeNia.Core.Data.UTM
 {
     /// <summary>
     /// A tractor-driver licence (UTM) issued to a person by an inspectorate, valid until EndDate
@@ -17,5 +17,16 @@ namespace IS.DaldeNia.Core.Data
         public DateTime IssueDate { get; set; }
 
         public DateTime? EndDate { get; set; }
+
+        public string Serie { get; set; }
+
+        public int? Number { get; set; }
+
+        /// <summary>
+        /// The categories the licence opens.
+        /// </summary>
+        public string Category { get; set; }
+
+        public string SpecialMarks { get; set; }
     }
 }
