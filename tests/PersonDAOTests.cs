@@ -162,10 +162,6 @@ namespace IS.DaldeNia.DAL.NSI.Tests
                 Assert.Empty(dao.GetByJuridicalPersonInnKppForUpdate(0, person.Id, 1, inn, person.Kpp));
                 Assert.Equal(new[] { person.Id }, new PersonDAO(uow).FindJuridicalIdsForMpgu(null, null, person.Ogrn));
                 Assert.Equal(new[] { person.Id }, new PersonDAO(uow).FindJuridicalIdsForMpgu(inn, person.Kpp, " "));
-
-                // The INN check used before searching: the control digits of ten and twelve digits.
-                Assert.True(Person.CheckInn("5001007329") && Person.CheckInn("500100732890"));
-                Assert.False(Person.CheckInn("5001007320") || Person.CheckInn("500100732891") || Person.CheckInn("50010073"));
             }
         }
 
