@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using System.Data.Entity;
 using System.Linq;
 using IS.DaldeNia.DAL.Common;
-using IS.DaldeNia.Platform.Core.Data.Infrastructure.ParamQuery;
 
 namespace IS.DaldeNia.DAL.NSI
 {

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Data.Entity;
 using IS.DaldeNia.Core.Data;
 using IS.DaldeNia.Core.Data.Domain;
+using IS.DaldeNia.Core.Data.UTM;
 using IS.DaldeNia.Platform.Common;
 using IS.DaldeNia.Platform.DAL.Common;
 using System.Linq.Expressions;

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using IS.DaldeNia.Core.Data;
+using IS.DaldeNia.Core.Data.Domain;
 using IS.DaldeNia.Platform.Core.Data;
 using IS.DaldeNia.Platform.DAL.Common;
 using IS.DaldeNia.Platform.Core.Data.Infrastructure.ParamQuery;

@@ -2,13 +2,14 @@ namespace IS.DaldeNia.DAL.NSI
 {
     using System.Linq;
 
+    using IS.DaldeNia.Core.Data.Domain;
     using System;
     using System.Collections.Generic;
     using IS.DaldeNia.Core.Data;
     using IS.DaldeNia.Core.Data.Consts;
     using IS.DaldeNia.Core.Data.Dto;
     using IS.DaldeNia.Platform.Core.Data;
-    using IS.DaldeNia.Platform.Core.Data.Infrastructure.ParamQuery;
+    using IS.DaldeNia.Platform.Core.Data.Infrastructure;
     using IS.DaldeNia.Platform.DAL.Common;
     using System.Data.Entity;
     using System.Net;

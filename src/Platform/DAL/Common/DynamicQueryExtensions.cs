@@ -4,8 +4,9 @@ using System.Globalization;
 using System.Linq;
 using System.Linq.Expressions;
 using System.Reflection;
+using IS.DaldeNia.Platform.Core.Data.Infrastructure.ParamQuery;
 
-namespace IS.DaldeNia.Platform.Core.Data.Infrastructure.ParamQuery
+namespace IS.DaldeNia.Platform.DAL.Common
 {
     /// <summary>
     /// Filtering and sorting of lists and queries by property names, as the web grids send them.
