@@ -73,17 +73,17 @@ namespace IS.DaldeNia.DAL.NSI
             // EncodeNameForAttribute.
             xml += string.Format(@"<div {8} class=""derevo-row selectItem"" {7}>" +
                                   @"{6}<a ng-click= ""getPersonByAddress('{2}', '{3}', '{4}', '{5}')"" {0}><span ng-non-bindable>{1}</span></a>",
-                            (parent.Type == KladrType.Все || parent.Type == KladrType.Район) ||
-                            (parent.Type == KladrType.Регион) || (parent.Type == KladrType.РайонРегиона) ||
-                            (parent.Type == KladrType.Город) ? @"class=""derevo-folder""" : string.Empty,
+                            (parent.Type == KladrType.administrative || parent.Type == KladrType.municipalDistrict) ||
+                            (parent.Type == KladrType.region) || (parent.Type == KladrType.regionDistrict) ||
+                            (parent.Type == KladrType.city) ? @"class=""derevo-folder""" : string.Empty,
                             WebUtility.HtmlEncode(parent.Name),
                             parent.Id,
                             parent.ParentId,
                             parent.Type,
                             EncodeNameForAttribute(parent.Name),
-                            (parent.Type == KladrType.Все || parent.Type == KladrType.Район) ||
-                            (parent.Type == KladrType.Регион) || (parent.Type == KladrType.РайонРегиона) ||
-                            (parent.Type == KladrType.Город) ? @"<a class=""derevo-marker open""></a>" : string.Empty,
+                            (parent.Type == KladrType.administrative || parent.Type == KladrType.municipalDistrict) ||
+                            (parent.Type == KladrType.region) || (parent.Type == KladrType.regionDistrict) ||
+                            (parent.Type == KladrType.city) ? @"<a class=""derevo-marker open""></a>" : string.Empty,
                             string.Format("ng-click=\"displayToolbarInTree('{0}')\"", id),
                             string.Format("id=\"{0}\"", id));
 
@@ -168,25 +168,25 @@ namespace IS.DaldeNia.DAL.NSI
                 {
                     switch (address.Type)
                     {
-                        case KladrType.Все:
+                        case KladrType.administrative:
                             // The administrative level has no name filter and loads every person
                             // that passes the activity and inspectorate filters. Region is
                             // included because region-level nodes compare Region.Name.
                             persons = DbSet.Where(p => (p.IsActive || !onlyActivePerson) && (p.Inspectorate_Id == inspectorate_Id || inspectorate_Id == null)).Include(x => x.Region).ToList();
                             break;
-                        case KladrType.Район:
+                        case KladrType.municipalDistrict:
                             persons = DbSet.Where(p => p.District == address.Name && (p.IsActive || !onlyActivePerson) && (p.Inspectorate_Id == inspectorate_Id || inspectorate_Id == null)).Include(x => x.Region).ToList();
                             break;
-                        case KladrType.Регион:
+                        case KladrType.region:
                             persons = DbSet.Where(p => p.Region.Name == address.Name && (p.IsActive || !onlyActivePerson) && (p.Inspectorate_Id == inspectorate_Id || inspectorate_Id == null)).Include(x => x.Region).ToList();
                             break;
-                        case KladrType.РайонРегиона:
+                        case KladrType.regionDistrict:
                             persons = DbSet.Where(p => p.RegionDistrict == address.Name && (p.IsActive || !onlyActivePerson) && (p.Inspectorate_Id == inspectorate_Id || inspectorate_Id == null)).Include(x => x.Region).ToList();
                             break;
-                        case KladrType.Город:
+                        case KladrType.city:
                             persons = DbSet.Where(p => p.City == address.Name && (p.IsActive || !onlyActivePerson) && (p.Inspectorate_Id == inspectorate_Id || inspectorate_Id == null)).Include(x => x.Region).ToList();
                             break;
-                        case KladrType.Поселок:
+                        case KladrType.village:
                             persons = DbSet.Where(p => p.Village == address.Name && (p.IsActive || !onlyActivePerson) && (p.Inspectorate_Id == inspectorate_Id || inspectorate_Id == null)).Include(x => x.Region).ToList();
                             break;
                         default:
@@ -202,34 +202,34 @@ namespace IS.DaldeNia.DAL.NSI
                 {
                     switch (address.Type)
                     {
-                        case KladrType.Все:
+                        case KladrType.administrative:
                             // Applying the activity filter again changes nothing after the first
                             // query, but it is repeated for each level.
                             persons = persons.Where(
                             x =>
                             x.IsActive || !onlyActivePerson).ToList();
                             break;
-                        case KladrType.Район:
+                        case KladrType.municipalDistrict:
                             persons = persons.Where(
                                 x =>
                                 x.District == address.Name && (x.IsActive || !onlyActivePerson)).ToList();
                             break;
-                        case KladrType.Регион:
+                        case KladrType.region:
                             persons = persons.Where(
                                 x =>
                                 x.Region.Name == address.Name && (x.IsActive || !onlyActivePerson)).ToList();
                             break;
-                        case KladrType.РайонРегиона:
+                        case KladrType.regionDistrict:
                             persons = persons.Where(
                                 x =>
                                 x.RegionDistrict == address.Name && (x.IsActive || !onlyActivePerson)).ToList();
                             break;
-                        case KladrType.Город:
+                        case KladrType.city:
                             persons = persons.Where(
                                 x =>
                                 x.City == address.Name && (x.IsActive || !onlyActivePerson)).ToList();
                             break;
-                        case KladrType.Поселок:
+                        case KladrType.village:
                             persons = persons.Where(
                                 x =>
                                 x.Village == address.Name && (x.IsActive || !onlyActivePerson)).ToList();

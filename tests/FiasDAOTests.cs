@@ -20,8 +20,10 @@ namespace IS.DaldeNia.DAL.NSI.Tests
         /// </summary>
         private static FiasDAO Open(FiasUnitOfWork uow)
         {
+            // Each test starts on a new FIAS database: the cluster keeps it between runs.
             var dao = new FiasDAO(uow);
-            dao.CreateFiasDataBase(false, Scripts);
+            SqlConnection.ClearAllPools();
+            dao.CreateFiasDataBase(true, Scripts);
             return dao;
         }
 

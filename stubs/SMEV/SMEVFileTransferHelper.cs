@@ -38,17 +38,12 @@ namespace IS.DaldeNia.Platform.DAL.Common
         }
 
         /// <summary>
-        /// Stores the bytes under a new reference (keeping the extension) and returns it; null
-        /// with error set when the service is not configured.
+        /// Stores the bytes under a new reference (keeping the extension) and returns it. Its
+        /// callers check IsServiceConfigurated first.
         /// </summary>
         public string SendFile(byte[] bytes, string name, string extension, string messageId, EnumFileModelType type, out string error)
         {
             error = string.Empty;
-            if (!IsServiceConfigurated())
-            {
-                error = "СМЭВ сервис не настроен";
-                return null;
-            }
             var folder = Path.Combine(Folder, type.ToString());
             Directory.CreateDirectory(folder);
             var reference = Guid.NewGuid().ToString("N") + extension;

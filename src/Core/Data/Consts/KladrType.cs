@@ -1,7 +1,8 @@
 namespace IS.DaldeNia.Core.Data.Consts
 {
     /// <summary>
-    /// The level of a node of the address tree, from the root down.
+    /// The level of a node of the address tree, from the root down. PersonDAO names the levels in
+    /// Russian, PersonWebDAO in English: the same values under both names.
     /// </summary>
     public enum KladrType
     {
@@ -10,6 +11,12 @@ namespace IS.DaldeNia.Core.Data.Consts
         Район,
         РайонРегиона,
         Город,
-        Поселок
+        Поселок,
+        administrative = Все,
+        region = Регион,
+        municipalDistrict = Район,
+        regionDistrict = РайонРегиона,
+        city = Город,
+        village = Поселок
     }
 }
