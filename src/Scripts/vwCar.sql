@@ -2,8 +2,8 @@
 -- model does not hold is a typed NULL.
 CREATE VIEW vwCar
 AS
-SELECT c.Id, c.Id AS Car_Id, c.Person_Id, p.Number AS PersonNumber, p.Inn, c.Inspectorate_Id, c.Mark_Id, c.RegistrationDate,
-    c.WorkNumber, c.EngineNumber, c.GrzSerie, c.GrzNumber, c.IsArchive,
+SELECT c.Id, c.Id AS Car_Id, c.Person_Id, p.Number AS PersonNumber, p.Inn, c.Inspectorate_Id, c.RegistrationDate,
+    c.WorkNumber, c.EngineNumber, c.IsArchive,
     m.Name AS Mark, cn.Name AS CarName, cn.MarkGroup_Id, c.IssueYear, m.MaxSpeed, m.Mass, f.Name AS OriginFactoryName,
     c.WorkNumber AS WorkNumberText, c.EngineNumber AS EngineNumberText, c.GrzSerie + ' ' + CAST(c.GrzNumber AS nvarchar(10)) AS IssuedGrz,
     c.SvrSerie, c.SvrNumber, c.SvrSerie + ' ' + CAST(c.SvrNumber AS nvarchar(10)) AS IssuedSvr, CAST(NULL AS nvarchar(50)) AS DiscardSvr,
