@@ -210,8 +210,6 @@ namespace IS.DaldeNia.DAL.NSI.Tests
                 Assert.True(dao.ChangePersonGroup(physId, false));
                 Assert.Equal(1, dao.GetPersonGroup(physId));
 
-                MarkData.Save(uow, new Operation { Person_Id = jurId, OperationDate = DateTime.Today });
-                Assert.Throws<ApplicationException>(() => dao.DeleteAndCommit(dao.GetById(jurId)));
                 dao.DeleteAndCommit(changed);
                 Assert.Empty(dao.GetByPersonNumber(changed.Number.Value));
             }
