@@ -23,7 +23,7 @@ namespace IS.DaldeNia.DAL.NSI.Tests
             // Each test starts on a new FIAS database: the cluster keeps it between runs.
             var dao = new FiasDAO(uow);
             SqlConnection.ClearAllPools();
-            dao.CreateFiasDataBase(true, Scripts);
+            dao.CreateFiasDataBase(dao.CheckExistFiasDB(), Scripts);
             return dao;
         }
 
