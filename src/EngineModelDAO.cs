@@ -122,11 +122,10 @@ namespace IS.DaldeNia.DAL.NSI
         /// <param name="count">Общее количество записей.</param>
         public List<EngineModel> GetWithPaging(long? Inspectorate_Id, int start, int limit, string sort, out int count)
         {
-            string sqlSelectString = @"SELECT Id, Name, EnginePowerLS, EnginePowerKW, EngineVolume, IsActive, Note, Inspectorate_Id FROM EngineModelSet";
-            // Counts every engine model; Inspectorate_Id is not applied to either query.
-            count = _unitOfWork.ExecuteQuery<int>("SELECT COUNT(*) FROM (" + sqlSelectString + ") t").First();
+            string sqlSelectString = @"SELECT Id, Name, EnginePowerLS, EnginePowerKW, EngineVolume, IsActive, Note, Inspectorate_Id FROM EngineModelSet WHERE {0} IS NULL OR Inspectorate_Id = {0}";
+            count = _unitOfWork.ExecuteQuery<int>("SELECT COUNT(*) FROM (" + sqlSelectString + ") t", Inspectorate_Id).First();
 
-            return _unitOfWork.ExecuteQuery<EngineModel>(GetPaging(sqlSelectString, start, limit, sort)).ToList();
+            return _unitOfWork.ExecuteQuery<EngineModel>(GetPaging(sqlSelectString, start, limit, sort), Inspectorate_Id).ToList();
         }
 
         /// <summary>

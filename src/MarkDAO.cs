@@ -210,7 +210,7 @@ namespace IS.DaldeNia.DAL.NSI
                     {
                         //список дочерних групп марок
                         var sb = new StringBuilder();
-                        foreach (var child in TreeWalker.Walk(markGroup, x => markGroupList.Where(y => y.ParentId == x.Id)))
+                        foreach (var child in TreeWalker.Walk(markGroup, x => markGroupList.Where(y => y.ParentId == x.Id && y.Type == MarkGroupType.MarkGroup)))
                         {
                             sb.Append(child.Id + ",");
                         }

@@ -342,7 +342,7 @@ namespace IS.DaldeNia.DAL.NSI
             }
 
             var lst = new List<MarkGroupTreeNode>();
-            lst = list.Where(x => x.ParentId == parent.Id).ToList();
+            lst = list.Where(x => x.ParentId == parent.Id && parent.Type == MarkGroupType.MarkGroup).ToList();
 
             //необходимость отображения 'Название' марки
             var hasCarName = false;

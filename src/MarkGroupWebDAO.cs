@@ -69,7 +69,7 @@ namespace IS.DaldeNia.DAL.NSI
             }
             
             var insertItem = new List<IS.DaldeNia.Core.Data.Domain.NSI.CarReferences.MarkGroupTreeNode>();
-            insertItem = list.Where(x => x.ParentId == parent.Id).ToList();
+            insertItem = list.Where(x => x.ParentId == parent.Id && parent.Type == IS.DaldeNia.Core.Data.Consts.MarkGroupType.MarkGroup).ToList();
 
             if (level == 0)
             {

@@ -42,7 +42,7 @@ namespace IS.DaldeNia.DAL.NSI
                     StringBuilder childList = new StringBuilder();
 
                     foreach (var child in TreeWalker.Walk(markGroup, x => 
-                                        markGroupList.Where(y => y.ParentId == x.Id)
+                                        markGroupList.Where(y => y.ParentId == x.Id && y.Type == MarkGroupType.MarkGroup)
                                         )
                             )
                     {

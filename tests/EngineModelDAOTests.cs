@@ -36,8 +36,10 @@ namespace IS.DaldeNia.DAL.NSI.Tests
 
                 int count;
                 var page = dao.GetWithPaging(insp.Id, 1, 1, "Id DESC", out count);
+                Assert.Equal(3, count);
+                Assert.Equal(b.Id, page.Single().Id);
+                dao.GetWithPaging(null, 0, 1, "Id DESC", out count);
                 Assert.Equal(uow.DbSet<EngineModel>().Count(), count);
-                Assert.Equal(off.Id, page.Single().Id);
 
                 var web = new EngineModelWebDAO(uow).GetAll("Name DESC", "Name", SearchBy("Name", prefix), SearchType("Name", "cn"), insp, false, false);
                 Assert.Equal(new[] { b.Id, a.Id }, web.Select(x => x.Id));

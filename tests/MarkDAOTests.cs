@@ -16,7 +16,7 @@ namespace IS.DaldeNia.DAL.NSI.Tests
         {
             using (var uow = TestDatabase.Open())
             {
-                SetCentralized(uow, false);
+                // A new database keeps a reference per office (option 12 is "0").
                 var insp = Inspectorate(uow);
                 var carName = CarName(uow, Group(uow), insp);
                 var name = TestDatabase.Unique("Марка");

@@ -17,16 +17,16 @@ namespace IS.DaldeNia.DAL.NSI.Tests
     {
         static readonly Random Random = new Random();
 
-        public static MarkGroup Group(UnitOfWork uow, long parentId = MarkGroupConsts.Other, bool isLeaf = true, int level = 2)
+        public static MarkGroup Group(UnitOfWork uow, long parentId = MarkGroupConsts.Other, bool isLeaf = true, int level = 2, long? id = null)
         {
             var set = uow.DbSet<MarkGroup>();
             if (set.Find(1L) == null)
             {
                 set.Add(new MarkGroup { Id = 1, Name = "Все", GroupLevel = 0 });
-                for (long id = 2; id <= 6; id++)
-                    set.Add(new MarkGroup { Id = id, Name = "Группа " + id, ParentMarkGroup_Id = 1, GroupLevel = 1 });
+                for (long top = 2; top <= 6; top++)
+                    set.Add(new MarkGroup { Id = top, Name = "Группа " + top, ParentMarkGroup_Id = 1, GroupLevel = 1 });
             }
-            var group = set.Add(new MarkGroup { Id = Random.Next(1000, int.MaxValue), Name = TestDatabase.Unique("Группа"), ParentMarkGroup_Id = parentId, IsLeaf = isLeaf, GroupLevel = level });
+            var group = set.Add(new MarkGroup { Id = id ?? Random.Next(1000, int.MaxValue), Name = TestDatabase.Unique("Группа"), ParentMarkGroup_Id = parentId, IsLeaf = isLeaf, GroupLevel = level });
             uow.SaveChanges();
             return group;
         }
@@ -75,7 +75,8 @@ namespace IS.DaldeNia.DAL.NSI.Tests
 
         public static void SetCentralized(UnitOfWork uow, bool centralized)
         {
-            var option = uow.DbSet<RegionOption>().Find(12L) ?? uow.DbSet<RegionOption>().Add(new RegionOption { Id = 12 });
+            // A new database holds option 12.
+            var option = uow.DbSet<RegionOption>().Find(12L);
             option.ValueData = centralized ? "1" : "0";
             uow.SaveChanges();
         }

@@ -50,6 +50,10 @@ namespace IS.DaldeNia.DAL.NSI.Tests
                 var mark = Mark(uow, carName, insp);
                 var twin = Mark(uow, carName, insp, mark.Name);
                 Car(uow, mark, insp);
+                // As in a new database, a model name has the id of a group: here a tractor group with a mark of its own.
+                var tractors = uow.DbSet<MarkGroup>().Find(carName.Id) ?? Group(uow, MarkGroupConsts.Tractor, id: carName.Id);
+                var tractorName = CarName(uow, tractors, insp);
+                Mark(uow, tractorName, insp);
                 MarkGroupDAO.RefreshStaticList();
                 var dao = new MarkGroupWebDAO(uow);
 
@@ -60,13 +64,13 @@ namespace IS.DaldeNia.DAL.NSI.Tests
                 Assert.Equal(mark.Id, dao.GetMarkGroupTree(insp.Id, UniversalSearch: true).Single(x => x.ParentId == leaf.Id).MarkId);
 
                 var parentNode = tree.Single(x => x.Id == parent.Id && x.Type == MarkGroupType.MarkGroup);
-                // The test's branch only: a walk over all nodes takes a model name as the parent of a group of equal id.
-                tree = tree.Where(x => x.ParentId == parent.Id || x.ParentId == leaf.Id).ToList();
                 var html = dao.GetOrderByLevelMarkGroupTree(parentNode, 0, tree, null, false, true, 3);
                 Assert.Contains(string.Format("EditCarName('{0}','edit')", carName.Id), html);
                 Assert.Contains(string.Format("AddCarName('{0}','create')", leaf.Id), html);
+                Assert.DoesNotContain(tractorName.Name, html);
                 html = dao.GetOrderByLevelMarkGroupTreeForUniversalSearch(parentNode, 0, tree, null, 3);
                 Assert.Contains(string.Format("selectAllMark('{0}', '{1}')", carName.Id, leaf.Id), html);
+                Assert.DoesNotContain(tractorName.Name, html);
 
                 var checkedIds = new List<long> { twin.Id };
                 var item = new MarkDAO(uow).Get(parentNode, tree, ref checkedIds, null).Single();

@@ -19,7 +19,7 @@ namespace IS.DaldeNia.DAL.Common
     /// The unit of work of the main database. The connection comes from Current, or from the
     /// connection string "DaldeNia" in the configuration when Current names no server. A missing
     /// database is created from the model, then the scripts in the Scripts folder add the views,
-    /// functions and procedures.
+    /// functions and procedures, and the settings the code reads (data*.sql).
     /// </summary>
     public class UnitOfWork : UnitOfWorkBase
     {
@@ -57,7 +57,7 @@ namespace IS.DaldeNia.DAL.Common
         {
             ((IObjectContextAdapter)_context).ObjectContext.CreateDatabase();
             var folder = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Scripts");
-            var scripts = new[] { "vw*.sql", "fn*.sql", "sp*.sql" }.SelectMany(x => Directory.GetFiles(folder, x).OrderBy(f => f));
+            var scripts = new[] { "vw*.sql", "fn*.sql", "sp*.sql", "data*.sql" }.SelectMany(x => Directory.GetFiles(folder, x).OrderBy(f => f));
             foreach (var script in scripts)
             {
                 foreach (var batch in Regex.Split(File.ReadAllText(script), @"^\s*GO\s*$", RegexOptions.Multiline | RegexOptions.IgnoreCase))
