@@ -34,7 +34,7 @@ namespace IS.DaldeNia.DAL.NSI
 
                 // The request item is loaded through a separate non-tracking unit of work to match
                 // cars on request and person key rather than on the single reply item found above.
-                FSSPRequestItem requestItem = (new FSSPRequestItemDAO(new UnitOfWork(false)).GetById(FSSPRequestItem_Id));
+                FSSPRequestItem requestItem = (new FSSPRequestItemDAO(new UnitOfWork(false)).GetByIdWithItems(FSSPRequestItem_Id));
                 return DbSet.Local.Where(x => x.FSSPReplyItem.FSSPRequestItem.FSSPRequest.Id == requestItem.FSSPRequest.Id && x.FSSPReplyItem.FSSPRequestItem.PersonKey == requestItem.PersonKey).ToList();
             }
 
@@ -84,7 +84,7 @@ namespace IS.DaldeNia.DAL.NSI
                   if (fsspReplyCar.FSSPReplyItem!=null)
                   if (fsspReplyCar.FSSPReplyItem.Person_Id != null)
                   {
-                    Person person = pDAO.GetById(fsspReplyCar.FSSPReplyItem.Person_Id.Value);
+                    Person person = unitOfWork.DbSet<Person>().Include(x => x.Region).First(x => x.Id == fsspReplyCar.FSSPReplyItem.Person_Id.Value);
                     fsspReplyCar.Address = person.FullAddress;
                     fsspReplyCar.OwnerName = person.Fullname;
                     fsspReplyCar.INN = person.Inn;

@@ -507,7 +507,7 @@ namespace IS.DaldeNia.DAL.NSI
             {
                 // The owner is reloaded as an entity, so the choice between physical and legal
                 // person comes from its runtime type and not from the query columns.
-                var person = _unitOfWork.DbSet<Person>().FirstOrDefault(x => x.Id == idPersonMain.Value);
+                var person = _unitOfWork.DbSet<Person>().Include(x => x.Region).FirstOrDefault(x => x.Id == idPersonMain.Value);
                 if (person != null)
                 {
                     result = new FSSPReplyItem()

@@ -165,8 +165,7 @@ namespace IS.DaldeNia.DAL.NSI
                 else
                 {
                     // Nodes after the first are intersected: a person must match every node, so
-                    // two different city nodes give an empty result. Район is not handled here and
-                    // falls to the exception.
+                    // two different city nodes give an empty result.
                     switch (address.Type)
                     {
                         case Consts.KladrType.Все:
@@ -186,6 +185,10 @@ namespace IS.DaldeNia.DAL.NSI
                             break;
                         case Consts.KladrType.Поселок:
                             source = source.Where(x => x.Village == address.Name
+                                && (x.IsActive || !onlyActivePerson)).ToList();
+                            break;
+                        case Consts.KladrType.Район:
+                            source = source.Where(x => x.District == address.Name
                                 && (x.IsActive || !onlyActivePerson)).ToList();
                             break;
                         default:

@@ -17,7 +17,7 @@ namespace IS.DaldeNia.DAL.NSI.Tests
     {
         private class Data
         {
-            public long Insp; public Inspector Inspector; public PhysicalPerson A, B; public Car Car;
+            public long Insp; public string Region; public Inspector Inspector; public PhysicalPerson A, B; public Car Car;
         }
 
         // In a new inspectorate: debtor A (a valid INN) with a car in leasing, an archived car and
@@ -25,7 +25,7 @@ namespace IS.DaldeNia.DAL.NSI.Tests
         private static Data Seed(UnitOfWork uow)
         {
             var region = PersonDAOTests.AddRegion(uow, out var insp);
-            var d = new Data { Insp = insp, Inspector = Save(uow, new Inspector { Inspectorate_Id = insp }) };
+            var d = new Data { Insp = insp, Region = region.Name, Inspector = Save(uow, new Inspector { Inspectorate_Id = insp }) };
             Func<string, int, PhysicalPerson> person = (inn, year) => PersonDAOTests.Save(uow, PersonDAOTests.Physical(region, TestDatabase.Unique("Должник"), null, insp),
                 x => { x.Inn = inn; x.BirthDate = new DateTime(year, 1, 2); x.NameForFssp = x.Fullname.ToUpper().Replace(" ", ""); });
             d.A = person("500100732259", 1980);
@@ -36,6 +36,8 @@ namespace IS.DaldeNia.DAL.NSI.Tests
             d.Car = Save(uow, new Car { Mark_Id = mark.Id, Inspectorate_Id = insp, Person_Id = d.A.Id, WorkNumber = TestDatabase.Unique("З"), EngineNumber = "Д1", SvrSerie = "АВ", SvrNumber = 42 });
             Save(uow, new Car { Mark_Id = mark.Id, Inspectorate_Id = insp, Person_Id = d.A.Id, IsArchive = true });
             Save(uow, new Leasing { Car = d.Car, LeasingCompany = new LeasingCompany { Address = "Лизинг" } });
+            foreach (var day in new[] { 15, 10 })
+                Save(uow, new Checkup { Car_Id = d.Car.Id, CheckupDate = new DateTime(2024, 3, day) });
             Save(uow, new Utm { Person_Id = d.A.Id, Serie = "АА", Number = 123, IssueDate = new DateTime(2010, 1, 1), EndDate = new DateTime(2020, 1, 1), Category = "B" });
             Current.IsMain = false;
             Current.Inspectorate_Id = insp;
@@ -165,7 +167,7 @@ namespace IS.DaldeNia.DAL.NSI.Tests
                 var byInn = dao.FindReplyItems(Item(plain, d.B.Fullname, d.A.Inn, d.B.BirthDate), false, true, uow).Single();
                 Assert.Equal(d.A.Id, byInn.Person_Id);
                 var car = byInn.FSSPReplyCar.Single();
-                Assert.Equal(new[] { "АВ000042", "Лизинг", d.Car.WorkNumber }, new[] { car.Svr, car.LeasingAddress, car.ZalodNumber });
+                Assert.Equal(new[] { "АВ000042", "Лизинг", d.Car.WorkNumber, ",15.03.2024" }, new[] { car.Svr, car.LeasingAddress, car.ZalodNumber, car.Checkup });
                 Assert.Equal(new[] { 22, 2 }, new[] { car.MachineKind.Value, car.Type });
                 Assert.Equal(new long?[] { d.B.Id }, find(Item(plain, d.B.Fullname, null, d.B.BirthDate), false, true));
                 Assert.Empty(find(Item(plain, d.B.Fullname, null, d.B.BirthDate), true, true));
@@ -237,11 +239,14 @@ namespace IS.DaldeNia.DAL.NSI.Tests
                 Assert.Equal(item.Id, dao.GetByIdWithReplyItem(car.Id).FSSPReplyItem.FSSPRequestItem.Id);
                 var requestItem = new FSSPRequestItemDAO(uow).GetByIdWithItems(item.Id);
                 var owned = dao.GetWithOwner(requestItem).Single();
-                Assert.Equal(new[] { d.A.Fullname, d.A.Inn }, new[] { owned.OwnerName, owned.INN });
+                Assert.Equal(new[] { d.A.Fullname, d.A.Inn, d.Region }, new[] { owned.OwnerName, owned.INN, owned.Address });
+                // With the reply cars tracked, they are read from the unit of work.
+                Assert.Equal(car.Id, dao.Get(item.Id).Single().Id);
                 Assert.Equal(car.Id, dao.GetWithOwnerWithPaging(requestItem, 0, 10, null, null, null, out int count, new List<long> { d.A.Id }, false).Single().Id);
                 Assert.Empty(dao.GetWithOwnerWithPaging(requestItem, 0, 10, null, null, null, out count, null, true));
                 Assert.Equal(0, count);
                 Assert.Equal(7, new FSSPReplyItemDAO(uow).GetReplyUtmByRequestItem(item).UtmNumber);
+                Assert.Equal(d.Region, new FSSPRequestItemDAO(uow).FindReplyItem(Item(new FSSPRequest(), d.A.Fullname, d.A.Inn), false, true, uow).Address);
             }
             using (var uow = new UnitOfWork(true))
             {

@@ -249,7 +249,7 @@ namespace IS.DaldeNia.DAL.NSI.Tests
                 Assert.Equal(new[] { "Д1" }, dao.GetAddressTree(inspectorate, "Д1", true).Where(x => x.Type == KladrType.Район).Select(x => x.Name));
 
                 var checkedIds = new List<long> { city.Id };
-                var items = dao.Get(new List<AddressTreeNode> { tree[1], tree[4] }, ref checkedIds, inspectorate, true);
+                var items = dao.Get(new List<AddressTreeNode> { tree[1], tree[2] }, ref checkedIds, inspectorate, true);
                 Assert.Equal(city.Id, items.Single().Id);
                 Assert.Equal(new[] { village.Id, city.Id }, dao.Get(new List<AddressTreeNode> { tree[0] }, ref checkedIds, inspectorate, true).Select(x => x.Id));
 

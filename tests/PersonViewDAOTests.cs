@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Data.Entity;
 using System.Linq;
 using IS.DaldeNia.Core.Data;
 using IS.DaldeNia.Core.Data.UTM;
@@ -30,7 +31,7 @@ namespace IS.DaldeNia.DAL.NSI.Tests
             var surname = TestDatabase.Unique("Сидоров");
             Action<PhysicalPerson> set = x =>
             {
-                x.Name = x.Fullname; x.Middlename = "Петрович"; x.PhysicalPersonType = type; x.City = "Город"; x.ActivityType = d.Activity;
+                x.Name = x.Fullname; x.NameForFssp = surname; x.Middlename = "Петрович"; x.PhysicalPersonType = type; x.City = "Город"; x.ActivityType = d.Activity;
                 x.IdentityDocumentType = passport; x.IdentityDocumentNumber = "45 10 " + surname.Substring(7); x.OkatoCode = surname.Substring(7);
             };
             d.Old = PersonDAOTests.Save(uow, PersonDAOTests.Physical(region, surname, null, d.Insp.Id), x => { set(x); x.IsActive = false; });
@@ -172,11 +173,13 @@ namespace IS.DaldeNia.DAL.NSI.Tests
         public void PersonGroupIsChangedOnlyWithoutBlockingRecords()
         {
             long physId, jurId;
+            string nameForFssp;
             using (var uow = TestDatabase.Open())
             {
                 var d = Seed(uow);
                 physId = d.Phys.Id;
                 jurId = d.Jur.Id;
+                nameForFssp = d.Phys.NameForFssp;
                 var dao = new PersonViewDAO(uow);
                 var blocking = new Func<object>[]
                 {
@@ -203,12 +206,14 @@ namespace IS.DaldeNia.DAL.NSI.Tests
             {
                 var dao = new PersonViewDAO(uow);
                 Assert.All(dao.GetByPersonNumber(dao.GetById(physId).Number.Value), x => Assert.Equal("ЮЛ", x.PersonGroupName));
+                Assert.Equal(nameForFssp, uow.DbSet<JuridicalPerson>().AsNoTracking().Single(x => x.Id == physId).NameForFssp);
                 dao.ChangePersonNumberVersion(physId, 9000000 + physId, 3, false);
                 dao.ChangePersonCarStatistics(physId);
                 var changed = dao.GetById(physId);
                 Assert.Equal(new object[] { 9000000 + physId, 3, false }, new object[] { changed.Number, changed.Version, changed.IsActive });
                 Assert.True(dao.ChangePersonGroup(physId, false));
                 Assert.Equal(1, dao.GetPersonGroup(physId));
+                Assert.Equal(nameForFssp, uow.DbSet<PhysicalPerson>().AsNoTracking().Single(x => x.Id == physId).NameForFssp);
 
                 dao.DeleteAndCommit(changed);
                 Assert.Empty(dao.GetByPersonNumber(changed.Number.Value));

@@ -11,7 +11,7 @@ SELECT c.Id, c.Id AS Car_Id, c.Person_Id, p.Number AS PersonNumber, p.Inn, c.Ins
     CAST(NULL AS nvarchar(50)) AS Category, CAST(NULL AS nvarchar(50)) AS VIN, CAST(NULL AS nvarchar(250)) AS EngineModel,
     CAST(NULL AS nvarchar(50)) AS TransmissionNumberText, CAST(NULL AS nvarchar(100)) AS AllAxleNumbersText,
     CAST(NULL AS nvarchar(100)) AS OtherAxleNumbersText, CAST(NULL AS nvarchar(50)) AS Color,
-    CAST(NULL AS nvarchar(50)) AS CheckupSerieNumber, CAST(NULL AS datetime) AS CheckupDate,
+    CAST(NULL AS nvarchar(50)) AS CheckupSerieNumber, (SELECT MAX(k.CheckupDate) FROM CheckupSet k WHERE k.Car_Id = c.Id) AS CheckupDate,
     CAST(NULL AS bit) AS IsInConstraint, CAST(NULL AS nvarchar(1000)) AS ConstraintReason, CAST(NULL AS datetime) AS ConstraintDate,
     CAST(NULL AS bit) AS IsInStealing, CAST(NULL AS datetime) AS DateStealing, CAST(NULL AS nvarchar(250)) AS LeasingIsMortgageeText,
     CAST(NULL AS nvarchar(1000)) AS SpecialNotes, CAST(NULL AS nvarchar(250)) AS Certificate, CAST(NULL AS nvarchar(50)) AS CertificateNumber,
