@@ -588,9 +588,8 @@ namespace IS.DaldeNia.DAL.NSI
 
 
             query = "Select TOP 50 HouseGUID FROM HouseFiasSet WHERE HouseGUID LIKE @value + '%'";
-            // Goes through the house mapper, so house GUIDs that share a blank HouseNum are merged
-            // into one entry with an empty GUID.
-            result.AddRange(GetHouseFromDataSet(query, null, CreateParameter("@value", value)).Select(x => x.HouseGUID).ToList()); ;
+            // Read straight from the rows: the house mapper would merge houses by HouseNum.
+            result.AddRange(DataSetExequteQuery(query, CreateParameter("@value", value)).Tables[0].AsEnumerable().Select(x => x.Field<string>("HouseGUID")).ToList()); ;
        
 
             query = "Select TOP 50 RoomGUID FROM RoomFiasSet WHERE RoomGUID LIKE @value + '%'";

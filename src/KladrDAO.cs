@@ -541,22 +541,21 @@ namespace IS.DaldeNia.DAL.NSI
                     if (country != null)
                     {
                         splitAddress[0] = country.CountryCode.ToString();
+                        toAddress = String.Join(",", splitAddress);
                     }
 
                 }
 
             }
 
-            // The input address is returned unchanged.
             return toAddress;
 
         }
 
         public List<IAddressObject> GetHouses(string code)
         {
-            // Houses are returned in corpus mode with a null house number, which is compared as
-            // "".
-            return GetHouse(code, false, null).Cast<IAddressObject>().ToList();
+            // The street's houses: distinct house numbers with their corpus.
+            return GetHouse(code, true, null).Cast<IAddressObject>().ToList();
         }
 
         public List<IAddressObject> GetRooms(string code)

@@ -173,8 +173,7 @@ namespace IS.DaldeNia.DAL.NSI.Tests
                 Sql(dao, "INSERT INTO FlatTypeSet (FlTypeId, ShortName) VALUES (@p0, N'кв')", flat);
                 Sql(dao, "INSERT INTO RoomTypeSet (RmTypeId, ShortName) VALUES (@p0, N'ком')", roomType);
                 var house = House(dao, street.AOGUID, "1", estate, structure, p);
-                House(dao, street.AOGUID, "2", prefix: p);
-                House(dao, street.AOGUID, "2", prefix: p);
+                var twins = new[] { House(dao, street.AOGUID, "2", prefix: p), House(dao, street.AOGUID, "2", prefix: p) };
                 var room = Room(dao, house, "77", flat, roomType, p);
 
                 Assert.Contains(district.AOGUID, dao.GetObjectByLevel(EnumAddressObjectLevel.District).Select(x => x.AOGUID));
@@ -213,7 +212,8 @@ namespace IS.DaldeNia.DAL.NSI.Tests
 
                 var guids = dao.GetGuids(p);
                 Assert.Equal(levels.OrderBy(x => x), guids.Take(6).OrderBy(x => x));
-                Assert.Equal(new[] { "", room }, guids.Skip(6));
+                Assert.Equal(new[] { house, twins[0], twins[1] }.OrderBy(x => x), guids.Skip(6).Take(3).OrderBy(x => x));
+                Assert.Equal(room, guids.Skip(9).Single());
             }
         }
     }

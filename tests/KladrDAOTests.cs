@@ -26,7 +26,7 @@ namespace IS.DaldeNia.DAL.NSI.Tests
                 uow.DbSet<Kladr>().Add(new Kladr { Code = "9100100100000", Name = "Город", Abbreviation = "г", Index = "911000" });
                 uow.DbSet<Kladr>().Add(new Kladr { Code = "9100100100100", Name = "Село", Abbreviation = "с" });
                 uow.DbSet<Street>().Add(new Street { Code = "91001001001000100", AOGUID = guid, Name = "Лесная", Abbreviation = "ул", Index = "911100" });
-                uow.DbSet<House>().Add(new House { Code = "9100100100100010001", HouseNumber = "к2" });
+                uow.DbSet<House>().Add(new House { Code = "9100100100100010001", HouseNumber = "1,3к2" });
                 uow.DbSet<Country>().Add(new Country { FullName = country, CountryCode = 991 });
                 uow.SaveChanges();
                 var dao = new KladrDAO(uow);
@@ -45,7 +45,7 @@ namespace IS.DaldeNia.DAL.NSI.Tests
                 Assert.Equal(new[] { "9100100100000" }, Codes(classifier.GetCityObjects("9100100000000")));
                 Assert.Equal(new[] { "9100100100100" }, Codes(classifier.GetVillageObjects("9100100100000")));
                 Assert.Equal(new[] { "91001001001000100" }, Codes(classifier.GetStreetObjects("91001001001000100")));
-                Assert.Equal("2", ((House)Assert.Single(classifier.GetHouses("91001001001000100"))).Housing);
+                Assert.Equal(new[] { "1 ", "3 2" }, classifier.GetHouses("91001001001000100").Cast<House>().Select(x => x.HouseNumber + " " + x.Housing));
                 Assert.Empty(classifier.GetRooms("91001001001000100"));
                 Assert.Empty(classifier.GetBuildings("91001001001000100", guid, "1"));
 
@@ -57,8 +57,7 @@ namespace IS.DaldeNia.DAL.NSI.Tests
                 Assert.Equal("911000", classifier.GetIndex("9100100100100010001", out description));
                 Assert.Equal("Индекс города.", description);
 
-                var address = country + ",1,2,3,4,5,6,7,8,9,10";
-                Assert.Equal(address, dao.GetAddressOnKLADRFormatByString(address));
+                Assert.Equal("991,1,2,3,4,5,6,7,8,9,10", dao.GetAddressOnKLADRFormatByString(country + ",1,2,3,4,5,6,7,8,9,10"));
             }
         }
 
