@@ -63,7 +63,8 @@ namespace IS.DaldeNia.DAL.NSI.Tests
                 // The trailer's model name sits two levels below its machine group.
                 var trailerGroup = MarkData.Group(uow, MarkData.Group(uow, MarkGroupConsts.Trailer, false).Id, true, 3);
                 var trailer = MarkData.Mark(uow, MarkData.CarName(uow, trailerGroup, a), a);
-                Person physical = Owner(uow, new PhysicalPerson { Surname = "Иванов" }, a), juridical = Owner(uow, new JuridicalPerson { Name = "Колхоз" }, a, 6);
+                Person physical = Owner(uow, new PhysicalPerson { Surname = "Иванов" }, a), juridical = Owner(uow, new JuridicalPerson { Name = "Колхоз" }, a, 6),
+                    farm = Owner(uow, new JuridicalPerson { Name = "Совхоз" }, a, 6);
 
                 Car AddCar(Inspectorate insp, Mark mark, Person owner, int year, DateTime registered, bool archive = false,
                     int operationType = 8, DateTime? operationDate = null, string discardSvr = null)
@@ -73,7 +74,7 @@ namespace IS.DaldeNia.DAL.NSI.Tests
                     return car;
                 }
                 var first = AddCar(a, tractor, juridical, 2010, March(5));
-                AddCar(a, trailer, juridical, 2015, March(6), discardSvr: "АА123456");
+                AddCar(a, trailer, farm, 2015, March(6), discardSvr: "АА123456");
                 var third = AddCar(a, tractor, physical, 2010, March(7));
                 AddCar(a, tractor, physical, 2010, new DateTime(2024, 4, 5));
                 AddCar(a, tractor, physical, 2000, new DateTime(2020, 1, 1), true, 14, March(15));
@@ -84,9 +85,9 @@ namespace IS.DaldeNia.DAL.NSI.Tests
 
                 var dao = new AnalyticalPanelDAO(uow);
                 var groups = dao.GetAccountingCarsAndOwnersByGroups(a.Id, End).OrderBy(x => x.PersonGroup_Id).ToList();
-                Assert.Equal(new[] { "1  1", "2 6 2" }, groups.Select(x => x.PersonGroup_Id + " " + x.ActivityType_Id + " " + x.TotalCount));
+                Assert.Equal(new[] { "1  1", "2 6 1", "2 6 1" }, groups.Select(x => x.PersonGroup_Id + " " + x.ActivityType_Id + " " + x.TotalCount));
                 var apk = dao.GetCarsAndEnterprisesInApk(a.Id, End).Single();
-                Assert.Equal(new[] { 2, 3, 1, 1 }, new[] { apk.CarsApkCount, apk.TotalCarsCount, apk.EnterprisesApkCount, apk.EnterprisesTotalCount });
+                Assert.Equal(new[] { 2, 3, 2, 2 }, new[] { apk.CarsApkCount, apk.TotalCarsCount, apk.EnterprisesApkCount, apk.EnterprisesTotalCount });
                 // A null inspectorate takes every inspectorate.
                 Assert.Equal(1, dao.GetAccountingCarsAndOwnersByGroups(null, End).Single(x => x.Inspectorate_Id == b.Id).TotalCount);
 

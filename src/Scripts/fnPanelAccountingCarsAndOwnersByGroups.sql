@@ -1,6 +1,6 @@
 -- The cars on the register on a date (registered by then, not archived) in an inspectorate
--- (null: all), counted by the person group of the owner (1 physical, 2 juridical) and his
--- activity type.
+-- (null: all), counted per owner, with his person group (1 physical, 2 juridical) and activity
+-- type.
 CREATE FUNCTION fnPanelAccountingCarsAndOwnersByGroups(@inspectorate_Id bigint, @date datetime)
 RETURNS TABLE
 AS
@@ -13,5 +13,5 @@ RETURN
     LEFT JOIN PersonSet_JuridicalPerson j ON j.Id = p.Id
     WHERE (@inspectorate_Id IS NULL OR c.Inspectorate_Id = @inspectorate_Id)
       AND c.RegistrationDate <= @date AND c.IsArchive = 0
-    GROUP BY c.Inspectorate_Id, CASE WHEN j.Id IS NULL THEN 1 ELSE 2 END, p.ActivityType_Id
+    GROUP BY c.Inspectorate_Id, p.Id, CASE WHEN j.Id IS NULL THEN 1 ELSE 2 END, p.ActivityType_Id
 )

@@ -1,7 +1,7 @@
 namespace IS.DaldeNia.Core.Data
 {
     /// <summary>
-    /// Registered cars of an inspectorate by the person group and activity type of their owners
+    /// Registered cars of an inspectorate per owner, with his person group and activity type
     /// (fnPanelAccountingCarsAndOwnersByGroups).
     /// </summary>
     public class APAccountingByGroups
