@@ -74,8 +74,9 @@ namespace IS.DaldeNia.DAL.NSI
             }
 
             // Owner details are read through a separate unit of work and copied onto the cars;
-            // Address, OwnerName and INN are only filled where the reply item has a person.
-            using (var unitOfWork = new UnitOfWork(false))
+            // Address, OwnerName and INN are only filled where the reply item has a person. It loads
+            // lazily, so the address reads the person's region.
+            using (var unitOfWork = new UnitOfWork(true))
             {
             var requestItemList = new FSSPRequestItemDAO(unitOfWork).Get(fsspRequestItem.FSSPRequest.Id, false).Where(x => x.PersonKey == fsspRequestItem.PersonKey).ToList();
               PersonDAO pDAO = new PersonDAO(unitOfWork);
@@ -84,7 +85,7 @@ namespace IS.DaldeNia.DAL.NSI
                   if (fsspReplyCar.FSSPReplyItem!=null)
                   if (fsspReplyCar.FSSPReplyItem.Person_Id != null)
                   {
-                    Person person = unitOfWork.DbSet<Person>().Include(x => x.Region).First(x => x.Id == fsspReplyCar.FSSPReplyItem.Person_Id.Value);
+                    Person person = pDAO.GetById(fsspReplyCar.FSSPReplyItem.Person_Id.Value);
                     fsspReplyCar.Address = person.FullAddress;
                     fsspReplyCar.OwnerName = person.Fullname;
                     fsspReplyCar.INN = person.Inn;
