@@ -90,16 +90,15 @@ namespace IS.DaldeNia.DAL.NSI
         }
 
         /// <summary>
-        /// OUTER APPLY runs the function once for each inspectorate in InspectorateSet, and ISNULL
-        /// turns empty sums into 0. Only rows with HasDiscardSvr = 0 are kept here.
-        /// GetRegistrationOldByGroups keeps the nonzero rows, and a row where HasDiscardSvr is NULL
-        /// matches neither method.
+        /// OUTER APPLY runs the function once for each inspectorate in InspectorateSet, keeping its
+        /// rows with HasDiscardSvr = 0, and ISNULL turns empty sums into 0, so an inspectorate with
+        /// no such rows is listed with zeros. GetRegistrationOldByGroups keeps the nonzero rows.
         /// </summary>
         public List<CarReportView> GetRegistrationByGroups(DateTime startDate, DateTime endDate)
         {
             return _unitOfWork.ExecuteQuery<CarReportView>(@"SELECT i.Id AS Inspectorate_Id, ISNULL(SUM(TrailerCount),0) AS TrailerCount,
                 ISNULL(SUM(TractorCount),0) AS TractorCount, ISNULL(SUM(RoadBuildingCount),0) AS RoadBuildingCount, ISNULL(SUM(AgriculturalCount),0) AS AgriculturalCount,
-                ISNULL(SUM(OtherCount),0) AS OtherCount FROM InspectorateSet i OUTER APPLY dbo.fnReportCarRegistrationSub (i.Id, {0}, {1}) WHERE HasDiscardSvr = 0 GROUP BY i.Id", startDate, endDate).ToList();
+                ISNULL(SUM(OtherCount),0) AS OtherCount FROM InspectorateSet i OUTER APPLY (SELECT * FROM dbo.fnReportCarRegistrationSub (i.Id, {0}, {1}) WHERE HasDiscardSvr = 0) r GROUP BY i.Id", startDate, endDate).ToList();
 
         }
 
@@ -111,7 +110,7 @@ namespace IS.DaldeNia.DAL.NSI
         {
             return _unitOfWork.ExecuteQuery<CarReportView>(@"SELECT i.Id AS Inspectorate_Id, ISNULL(SUM(TrailerCount),0) AS TrailerCount,
                 ISNULL(SUM(TractorCount),0) AS TractorCount, ISNULL(SUM(RoadBuildingCount),0) AS RoadBuildingCount, ISNULL(SUM(AgriculturalCount),0) AS AgriculturalCount,
-                ISNULL(SUM(OtherCount),0) AS OtherCount FROM InspectorateSet i OUTER APPLY dbo.fnReportCarRegistrationSub (i.Id, {0}, {1}) WHERE HasDiscardSvr <> 0 GROUP BY i.Id", startDate, endDate).ToList();
+                ISNULL(SUM(OtherCount),0) AS OtherCount FROM InspectorateSet i OUTER APPLY (SELECT * FROM dbo.fnReportCarRegistrationSub (i.Id, {0}, {1}) WHERE HasDiscardSvr <> 0) r GROUP BY i.Id", startDate, endDate).ToList();
         }
 
 

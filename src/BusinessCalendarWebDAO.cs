@@ -57,7 +57,7 @@ namespace IS.DaldeNia.DAL.NSI
 
         public List<BusinessCalendar> GetAllNotWorkDays()
         {
-            return DbSetView.Where(x => x.DayTypeId == (long)DayTypeEnum.WorkStart).ToList();
+            return DbSetView.Where(x => x.DayTypeId == (long)DayTypeEnum.NotWork).ToList();
         }
     }
 }

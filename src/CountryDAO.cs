@@ -2,6 +2,7 @@ namespace IS.DaldeNia.DAL.NSI
 {
     using System.Collections.Generic;
     using System.Linq;
+    using System.Data.Entity;
     using IS.DaldeNia.Core.Data;
     using IS.DaldeNia.Platform.DAL.Common;
 
@@ -21,8 +22,9 @@ namespace IS.DaldeNia.DAL.NSI
         /// </summary>
         public void Load()
         {
-            // Sorts by FullName in memory after fetching every row.
-            _list = DbSet.ToList().OrderBy(x => x.FullName).ToList();
+            // Sorts by FullName in memory after fetching every row. The rows are not tracked, so
+            // the names GetAll upper-cases are never saved.
+            _list = DbSet.AsNoTracking().ToList().OrderBy(x => x.FullName).ToList();
         }
 
         /// <summary>
@@ -47,7 +49,7 @@ namespace IS.DaldeNia.DAL.NSI
             // Re-sorting by FullName keeps the order even if _list was filled some other way.
             var list = DbSetView.OrderBy(x => x.FullName).ToList();
             // Upper-cases FullName on the cached instances themselves, so later reads from _list
-            // and GetByFullName comparisons see the changed text.
+            // see the changed text.
             list.ForEach(x => x.FullName = x.FullName.ToUpper());
 
             return list;
@@ -56,7 +58,8 @@ namespace IS.DaldeNia.DAL.NSI
         public List<Country> GetAllWithoutLoad()
         {
             // Same as GetAll, but reads the database instead of the cache.
-            var list = DbSet.OrderBy(x => x.FullName).ToList();
+            // Read without tracking, so the upper-cased names are never saved.
+            var list = DbSet.AsNoTracking().OrderBy(x => x.FullName).ToList();
             list.ForEach(x => x.FullName = x.FullName.ToUpper());
 
             return list;

@@ -34,8 +34,13 @@ namespace IS.DaldeNia.DAL.NSI
 
                 // The request item is loaded through a separate non-tracking unit of work to match
                 // cars on request and person key rather than on the single reply item found above.
-                FSSPRequestItem requestItem = (new FSSPRequestItemDAO(new UnitOfWork(false)).GetByIdWithItems(FSSPRequestItem_Id));
-                return DbSet.Local.Where(x => x.FSSPReplyItem.FSSPRequestItem.FSSPRequest.Id == requestItem.FSSPRequest.Id && x.FSSPReplyItem.FSSPRequestItem.PersonKey == requestItem.PersonKey).ToList();
+                // Tracked cars without a loaded request item are skipped, as in GetWithOwner.
+                FSSPRequestItem requestItem;
+                using (var unitOfWork = new UnitOfWork(false))
+                {
+                    requestItem = new FSSPRequestItemDAO(unitOfWork).GetByIdWithItems(FSSPRequestItem_Id);
+                }
+                return DbSet.Local.Where(x => x.FSSPReplyItem != null && x.FSSPReplyItem.FSSPRequestItem != null && x.FSSPReplyItem.FSSPRequestItem.FSSPRequest.Id == requestItem.FSSPRequest.Id && x.FSSPReplyItem.FSSPRequestItem.PersonKey == requestItem.PersonKey).ToList();
             }
 
             return new List<FSSPReplyCar>();
@@ -68,9 +73,9 @@ namespace IS.DaldeNia.DAL.NSI
             }
             else
             {   
-                    // Tracked cars may lack a loaded request item, so those are skipped before
-                    // comparing request and person key.
-                    listCars = DbSet.Local.Where(x => x.FSSPReplyItem.FSSPRequestItem != null && x.FSSPReplyItem.FSSPRequestItem.FSSPRequest.Id == fsspRequestItem.FSSPRequest.Id && x.FSSPReplyItem.FSSPRequestItem.PersonKey == fsspRequestItem.PersonKey).ToList();
+                    // Tracked cars may lack a reply item or a loaded request item, so those are
+                    // skipped before comparing request and person key.
+                    listCars = DbSet.Local.Where(x => x.FSSPReplyItem != null && x.FSSPReplyItem.FSSPRequestItem != null && x.FSSPReplyItem.FSSPRequestItem.FSSPRequest.Id == fsspRequestItem.FSSPRequest.Id && x.FSSPReplyItem.FSSPRequestItem.PersonKey == fsspRequestItem.PersonKey).ToList();
             }
 
             // Owner details are read through a separate unit of work and copied onto the cars;
@@ -107,7 +112,6 @@ namespace IS.DaldeNia.DAL.NSI
 
             List<FSSPReplyCar> listCars = GetWithOwner(fsspRequestItem);
             List<PersonView> listPersons = new List<PersonView>();
-            PersonViewDAO pvDAO = new PersonViewDAO(new UnitOfWork(false));
             List<FSSPReplyCar> listFiltredCars = new List<FSSPReplyCar>();
             // Filtering by person applies when ids are given or edited is set; edited with no ids
             // yields an empty list, because no car can match an empty id set.
@@ -116,9 +120,13 @@ namespace IS.DaldeNia.DAL.NSI
                 if (personIds == null)
                     personIds = new List<long>();
 
-                foreach (long id in personIds)
+                using (var unitOfWork = new UnitOfWork(false))
                 {
-                    listPersons.Add(pvDAO.GetById(id));
+                    PersonViewDAO pvDAO = new PersonViewDAO(unitOfWork);
+                    foreach (long id in personIds)
+                    {
+                        listPersons.Add(pvDAO.GetById(id));
+                    }
                 }
 
                 foreach (FSSPReplyCar fsspReplyCar in listCars)
@@ -137,12 +145,12 @@ namespace IS.DaldeNia.DAL.NSI
                 listFiltredCars = listCars;
             }
 
-            // Count is taken after the person filter but before the search filter and paging, so
-            // it reflects the person-filtered total.
+            // Count is taken after the person and search filters, before paging.
+            listFiltredCars = listFiltredCars.WhereDynamic(searchDictionary, searchTypeDictionary).ToList();
             count = listFiltredCars.Count;
             // With no sort given, the fallback key is EngineNumber; Skip and Take run after
             // sorting, e.g. start 20, limit 10 returns items 21 to 30.
-            listFiltredCars = listFiltredCars.WhereDynamic(searchDictionary, searchTypeDictionary).OrderDynamic(sort, "EngineNumber:true").Skip(start).Take(limit).ToList();
+            listFiltredCars = listFiltredCars.OrderDynamic(sort, "EngineNumber:true").Skip(start).Take(limit).ToList();
 
             return listFiltredCars;
         }

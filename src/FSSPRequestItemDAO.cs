@@ -157,11 +157,10 @@ namespace IS.DaldeNia.DAL.NSI
 
 
 
-            // The count is taken after the match filters but before the search filter and paging,
-            // so it can be larger than the number of filtered rows.
+            // The count is taken after the match and search filters, before paging.
+            result1 = result1.WhereDynamic(searchDictionary, searchTypeDictionary).ToList();
             count = result1.Count;
-            result1 = result1.WhereDynamic(searchDictionary, searchTypeDictionary)
-                            .OrderDynamic(sort, "RequestDate:true").Skip(start).Take(limit).ToList();
+            result1 = result1.OrderDynamic(sort, "RequestDate:true").Skip(start).Take(limit).ToList();
 
             // Grouping happens after paging, so a page can hold fewer than limit items.
             if (groupByPersonKey)
@@ -262,9 +261,7 @@ namespace IS.DaldeNia.DAL.NSI
             }
             if (!string.IsNullOrWhiteSpace(personName))
             {
-                // This variant strips doubled single quotes ('') and leaves a lone apostrophe in
-                // place, so it can produce a different key than GetPersonCount for the same name.
-                personName = personName.ToUpper().Replace("\"", "").Replace("''", "").Replace("*", "").Replace("(", "").Replace(")", "").Replace("-", "").Replace("_", "").Replace("#", "").Replace(" ", "").Replace("Ё", "Е");
+                personName = personName.ToUpper().Replace("\"", "").Replace("'", "").Replace("*", "").Replace("(", "").Replace(")", "").Replace("-", "").Replace("_", "").Replace("#", "").Replace(" ", "").Replace("Ё", "Е");
 
                 result = _unitOfWork.ExecuteQuery<DateTime?>("SELECT TOP(1) Birthdate FROM vwPersonCommon WHERE  nameForFssp = {0} AND Inspectorate_Id=ISNULL({1},Inspectorate_Id)", personName, Current.IsMain ? null : (object)Current.Inspectorate_Id).ToList().FirstOrDefault();
                 if (result != null)
@@ -298,7 +295,7 @@ namespace IS.DaldeNia.DAL.NSI
             }
             if (!string.IsNullOrWhiteSpace(personName))
             {
-                personName = personName.ToUpper().Replace("\"", "").Replace("''", "").Replace("*", "").Replace("(", "").Replace(")", "").Replace("-", "").Replace("_", "").Replace("#", "").Replace(" ", "").Replace("Ё", "Е");
+                personName = personName.ToUpper().Replace("\"", "").Replace("'", "").Replace("*", "").Replace("(", "").Replace(")", "").Replace("-", "").Replace("_", "").Replace("#", "").Replace(" ", "").Replace("Ё", "Е");
 
                 // First checks that some owner has this name; without one the result is null
                 // instead of 0.
@@ -660,14 +657,16 @@ namespace IS.DaldeNia.DAL.NSI
                         reply.VIN = car.VIN;
                         reply.ZalodNumber = car.WorkNumberText;
 
-                        // Leasing is read through a new unit of work for each machine, and that
-                        // unit of work is never disposed.
+                        // Leasing is read through a new unit of work for each machine.
+                        using (var leasingUnitOfWork = new IS.DaldeNia.DAL.Common.UnitOfWork(false))
+                        {
                         var leasingCompany =
-                            new IS.DaldeNia.DAL.Common.UnitOfWork(false).DbSet<Leasing>().Where(
+                            leasingUnitOfWork.DbSet<Leasing>().Where(
                                 x => x.Car.Id == car.Car_Id).Include(x => x.LeasingCompany).FirstOrDefault();
                         if (leasingCompany != null)
                         {
                             reply.LeasingAddress = leasingCompany.LeasingCompany.Address;
+                        }
                         }
                         reply.Notes = car.SpecialNotes;
                         reply.Category = car.Category;

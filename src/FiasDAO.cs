@@ -317,7 +317,7 @@ namespace IS.DaldeNia.DAL.NSI
             var builder = BuildConnectionString();
             using (SqlConnection mySqlConnection = new SqlConnection(builder))
             {
-                string query = String.Format(@"Select distinct AOGUID,AOID,AOLEVEL,RegionCode,ParentGUID,CODE,FormalName,ShortName, RegionCode FROM FiasAddressObjectSet WHERE AOLEVEL = {0} AND ActStatus=1", (int)Level);
+                string query = String.Format(@"Select distinct AOGUID,AOID,AOLEVEL,RegionCode,ParentGUID,CODE,FormalName,ShortName, RegionCode FROM FiasAddressObjectSet WHERE AOLEVEL = {0} AND ActStatus={1}", (int)Level, ActiveStatus == false ? 0 : 1);
 
                 mySqlConnection.Open();
                 SqlDataAdapter myDataAdapter = new SqlDataAdapter(query, mySqlConnection);

@@ -502,13 +502,13 @@ namespace IS.DaldeNia.DAL.NSI
                                         //значение должно вывестись в отчет (xml)по арифметическим правилам округленное до 1 знака после запятой
                                         if (item.EnginePowerLS != null && item.EnginePowerLS > 0) 
                                         {
-                                            // Math.Round on a decimal rounds half to even, so 0.25
-                                            // gives 0.2 and 0.35 gives 0.4.
-                                            item.EnginePowerKW = (decimal)Math.Round(((decimal)item.EnginePowerLS * (decimal)0.73549875), 1);
+                                            // Midpoints round away from zero, so 0.25 gives 0.3
+                                            // and 0.35 gives 0.4.
+                                            item.EnginePowerKW = (decimal)Math.Round(((decimal)item.EnginePowerLS * (decimal)0.73549875), 1, MidpointRounding.AwayFromZero);
                                         }
                                         else if (item.EnginePowerKW != null && item.EnginePowerKW > 0)
                                         {
-                                            item.EnginePowerLS = (decimal)Math.Round(((decimal)Math.Round((decimal)item.EnginePowerKW, 1) / (decimal)0.73549875), 2);
+                                            item.EnginePowerLS = (decimal)Math.Round(((decimal)Math.Round((decimal)item.EnginePowerKW, 1, MidpointRounding.AwayFromZero) / (decimal)0.73549875), 2);
                                         } 
                                     }
 
@@ -821,6 +821,7 @@ namespace IS.DaldeNia.DAL.NSI
                                     }
 
                                     ((ФайлДокументСведВладТССведФЛ)документ.СведВладТС.Item).УдЛичнФЛ = new УдЛичнФЛТип();
+                                    string identityDocumentNumber = item.IdentityDocumentNumber;
                                     // код вида документа
                                     if (cod == 21.ToString() &&
                                         !string.IsNullOrEmpty(item.IdentityDocumentNumber) &&
@@ -832,23 +833,23 @@ namespace IS.DaldeNia.DAL.NSI
                                         // position 2 still refers to the original string:
                                         // "1234567890" becomes "1234 567890", then "12 34 567890",
                                         // which is the form the code-21 pattern expects. The
-                                        // reformatted number is written back to the row, and is
-                                        // tracked in that form.
+                                        // reformatted number is sent and checked, while the row
+                                        // keeps the number as the view gives it for tracking.
                                         str = str.Insert(4, " ");
                                         str = str.Insert(2, " ");
-                                        item.IdentityDocumentNumber = str;
+                                        identityDocumentNumber = str;
                                     }
                                     ((ФайлДокументСведВладТССведФЛ)документ.СведВладТС.Item).УдЛичнФЛ.КодВидДок = cod;
-                                    ((ФайлДокументСведВладТССведФЛ)документ.СведВладТС.Item).УдЛичнФЛ.СерНомДок = item.IdentityDocumentNumber;
+                                    ((ФайлДокументСведВладТССведФЛ)документ.СведВладТС.Item).УдЛичнФЛ.СерНомДок = identityDocumentNumber;
                                     
                                     // проверка на соответствие серии документа
-                                    if (item.IdentityDocumentTypeCode != null && !string.IsNullOrEmpty(item.IdentityDocumentNumber))
+                                    if (item.IdentityDocumentTypeCode != null && !string.IsNullOrEmpty(identityDocumentNumber))
                                     {
                                         // A failed check has two possible causes. If the code has
                                         // no pattern at all, it is reported as not in the
                                         // reference list. Otherwise the number is reported as not
                                         // matching the pattern.
-                                        if (!CheckIdentity(item.IdentityDocumentTypeCode.Value, item.IdentityDocumentNumber))
+                                        if (!CheckIdentity(item.IdentityDocumentTypeCode.Value, identityDocumentNumber))
                                         {
                                             if (!((List<int>)IdentityDocumentCode.Keys.ToList<int>()).Contains(item.IdentityDocumentTypeCode.Value))
                                             {
@@ -856,7 +857,7 @@ namespace IS.DaldeNia.DAL.NSI
                                             }
                                             else
                                             {
-                                                IS.DaldeNia.Core.Data.ImnsHelper.LogOrShowException(this.isLogTxt, stringPerson + @" г.р., документ, удостоверяющий личность номер " + item.IdentityDocumentNumber + " не соответствует шаблону документа", ref result);
+                                                IS.DaldeNia.Core.Data.ImnsHelper.LogOrShowException(this.isLogTxt, stringPerson + @" г.р., документ, удостоверяющий личность номер " + identityDocumentNumber + " не соответствует шаблону документа", ref result);
                                             }
                                         }
                                     }
@@ -1242,7 +1243,11 @@ namespace IS.DaldeNia.DAL.NSI
         public static Dictionary<long, int> GetDictCarRegionCodeForImns(List<CarImnsView> listCar)
         {
             var dictResult = new Dictionary<long, int>();
-            var listRegion = new RegionDAO(new UnitOfWork(false)).GetAll();
+            List<Region> listRegion;
+            using (var unitOfWork = new UnitOfWork(false))
+            {
+                listRegion = new RegionDAO(unitOfWork).GetAll();
+            }
             foreach (CarImnsView car in listCar)
             {
                 if (!string.IsNullOrWhiteSpace(car.Region)
@@ -1260,7 +1265,11 @@ namespace IS.DaldeNia.DAL.NSI
         public static Dictionary<long, long> GetDictCarMarkGroupForImns(List<CarImnsView> lisCar)
         {
             var dictResult = new Dictionary<long, long>();
-            var listMarkGroup = new MarkGroupDAO(new UnitOfWork(false)).GetAll();
+            List<MarkGroup> listMarkGroup;
+            using (var unitOfWork = new UnitOfWork(false))
+            {
+                listMarkGroup = new MarkGroupDAO(unitOfWork).GetAll();
+            }
             foreach (CarImnsView car in lisCar)
             {
                 if (car.MarkGroup_Id != null)
@@ -1613,7 +1622,7 @@ namespace IS.DaldeNia.DAL.NSI
                 using (FileStream fs = File.Open(strExeFilePath + "Log_" + string.Format("{0:yyyy_MM_dd}", DateTime.Now) + ".txt", FileMode.Append, FileAccess.Write, FileShare.Read))
                 {
                     StreamWriter sw = new StreamWriter(fs);
-                    sw.Write(string.Format("[{0:dd.MM.yyyy HH:mm:ss}]: ", DateTime.Now) + textLog + Environment.NewLine, Encoding.UTF8);
+                    sw.Write(string.Format("[{0:dd.MM.yyyy HH:mm:ss}]: ", DateTime.Now) + textLog + Environment.NewLine);
                     sw.Flush();
                     sw.Dispose();
                     sw.Close();

@@ -51,9 +51,9 @@ namespace IS.DaldeNia.DAL.NSI
                 return null;
             }
 
-            // Other versions of the same person are skipped by Number; blank tax and registration
-            // numbers are not used for matching, but the name always is.
-            var jp = DbSet.FirstOrDefault(x => x.Number != person.Number &&(x.Name == person.Name || (person.Inn != null && person.Inn!= "" && x.Inn == person.Inn) || (person.Ogrn !=null && person.Ogrn !="" && x.Ogrn == person.Ogrn)));
+            // Other versions of the same person are skipped by Number; a missing name and blank
+            // tax and registration numbers are not used for matching.
+            var jp = DbSet.FirstOrDefault(x => x.Number != person.Number &&((person.Name != null && x.Name == person.Name) || (person.Inn != null && person.Inn!= "" && x.Inn == person.Inn) || (person.Ogrn !=null && person.Ogrn !="" && x.Ogrn == person.Ogrn)));
             if (jp != null)
                 return String.Format("Подобный владелец найден в справочнике.{0}{1}, ИНН {2}, ОГРН {3}", Environment.NewLine, jp.Fullname, jp.Inn, jp.Ogrn);
 

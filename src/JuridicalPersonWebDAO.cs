@@ -33,7 +33,7 @@ namespace IS.DaldeNia.DAL.NSI
         {
             if (!string.IsNullOrWhiteSpace(inn) && !string.IsNullOrWhiteSpace(kpp))
             {
-                return DbSetView.Where(x => x.Number != number && x.Id != id && x.Version != version && 
+                return DbSetView.Where(x => x.Number != number && x.Id != id && 
                     x.Inn == inn && x.Kpp == kpp).ToList();
             }
 

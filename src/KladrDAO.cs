@@ -75,7 +75,7 @@ namespace IS.DaldeNia.DAL.NSI
                    if (adk[i].Contains('('))
                    {                      
                           // двлд(1-7)
-                            int firstHouse = int.Parse(adk[i].Substring(adk[i].IndexOf('(') + 1, adk[i].LastIndexOf('-') - 1));
+                            int firstHouse = int.Parse(adk[i].Substring(adk[i].IndexOf('(') + 1, adk[i].LastIndexOf('-') - adk[i].IndexOf('(') - 1));
                             int lastHouse = int.Parse(adk[i].Substring(adk[i].IndexOf('-') + 1, adk[i].LastIndexOf(')') - adk[i].IndexOf('-') - 1));
                             int period = 0;
                             // A range counts houses of one parity, stepping by 2. For (1-7):
@@ -153,7 +153,7 @@ namespace IS.DaldeNia.DAL.NSI
             // character. Then every space is removed, so " 5" becomes "5".
             if (lst[0].Contains(' ') && lst[0].Substring(0, lst[0].LastIndexOf(' ')) == "")
             {
-                lst[0] = houseNumbers.Replace(" ", "");               
+                lst[0] = lst[0].Replace(" ", "");               
             }
             // A space is inserted before a suffix word only when something precedes it, so "5лит"
             // becomes "5 лит" while a bare "лит..." is left as is.
@@ -349,9 +349,10 @@ namespace IS.DaldeNia.DAL.NSI
             }
             catch (Exception ex)
             {
-                // On any failure the whole table for T is emptied, so that partly loaded data does
-                // not remain. The thrown message states this and carries up to two levels of
-                // inner-exception text.
+                // On any failure tracking is switched back on and the whole table for T is emptied,
+                // so that partly loaded data does not remain. The thrown message states this and
+                // carries up to two levels of inner-exception text.
+                this._unitOfWork.TrackerEnabled(true);
                 DeleteAll(typeof(T).Name);
                 string innerMessage = ex.InnerException != null ? ex.InnerException.Message : "";
                 string innerInnerMessage = ex.InnerException != null && ex.InnerException.InnerException != null ? ex.InnerException.InnerException.Message : "";

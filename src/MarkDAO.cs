@@ -251,7 +251,7 @@ namespace IS.DaldeNia.DAL.NSI
                     	FROM [dbo].[MarkSet] AS [Extent1]
                         LEFT OUTER JOIN [dbo].[CarNameSet] AS [Extent3] ON [Extent1].[CarName_Id] = [Extent3].[Id]
                         WHERE [Extent3].[MarkGroup_Id] IN(" + mmm + @")
-                            AND [Extent1].[Inspectorate_Id] IN(" + sqlIn + ")", inspectorate_Id, mainInspectorate_Id, isCentralDictionary).ToList();
+                            AND [Extent1].[Inspectorate_Id] IN(" + (string.IsNullOrEmpty(sqlIn) ? "NULL" : sqlIn) + ")", inspectorate_Id, mainInspectorate_Id, isCentralDictionary).ToList();
 
                             }
                             else
@@ -459,9 +459,10 @@ namespace IS.DaldeNia.DAL.NSI
                         car.Mark_Id = mainId;
                     }
                     slave.IsActive = false;
-                    _unitOfWork.SaveChanges();
                 }
             }
+            // Saved once all marks are merged, so a refused mark leaves nothing half merged.
+            _unitOfWork.SaveChanges();
         }
 
         public static string GetPaging(string s, int start, int limit, string sort)

@@ -44,8 +44,8 @@ namespace IS.DaldeNia.DAL.NSI
             {
                 // The cache holds entities loaded by a unit of work that is disposed right away.
                 // Only the two included navigations are loaded, and the list stays sorted by
-                // GroupPosition for every consumer.
-                _staticList = unitOfWork.DbSet<MarkGroup>()
+                // GroupPosition for every consumer. It replaces the cache only once complete.
+                var list = unitOfWork.DbSet<MarkGroup>()
                     .Include(x => x.ParentMarkGroup)
                     .Include(x => x.ChildMarkGroup)
                     .OrderBy(x => x.GroupPosition)
@@ -53,7 +53,7 @@ namespace IS.DaldeNia.DAL.NSI
 
 
                 //загрузка дочерних групп в поле ChildMarkGroupString
-                foreach (var parent in _staticList)
+                foreach (var parent in list)
                 {
                     // Groups without children keep a null ChildMarkGroupString. IsLastMarkGroup
                     // relies on that to mark them as last.
@@ -69,6 +69,7 @@ namespace IS.DaldeNia.DAL.NSI
                         }
                     }
                 }
+                _staticList = list;
             }
         }
 

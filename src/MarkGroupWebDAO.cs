@@ -39,6 +39,10 @@ namespace IS.DaldeNia.DAL.NSI
         /// <returns>Список груп моделей к которой принадлежит указанная марка</returns>
         public List<MarkGroupedWeb> GetMarkGroupByMarkId(List<long> markId)
         {
+            if (markId.Count == 0)
+            {
+                return new List<MarkGroupedWeb>();
+            }
             return this._unitOfWork.ExecuteQuery<MarkGroupedWeb>(@"
                 SELECT DISTINCT [MarkSet].[Name] AS [Name],
                 [CarNameSet].[Name] AS [CarName],
@@ -79,7 +83,7 @@ namespace IS.DaldeNia.DAL.NSI
             var idContainer = Guid.NewGuid().ToString();
 
             res += string.Format("<div {6} class=\"derevo-row selectItem\" {5}>{4}<a ng-click=\"GetMarkOnGroup('{2}', '{3}')\" {0}>{1}</a>",
-                parent.Type == IS.DaldeNia.Core.Data.Consts.MarkGroupType.Model ? "class=\"derevo-folder\"" : string.Empty, parent.Name,
+                parent.Type == IS.DaldeNia.Core.Data.Consts.MarkGroupType.Model ? "class=\"derevo-folder\"" : string.Empty, System.Net.WebUtility.HtmlEncode(parent.Name),
                 parent.Type == IS.DaldeNia.Core.Data.Consts.MarkGroupType.Type ? parent.Id.ToString() : string.Empty,
                 parent.Type == IS.DaldeNia.Core.Data.Consts.MarkGroupType.Type ? (mainParrent != null ? mainParrent.Id.ToString() : string.Empty)
                 : parent.Id.ToString(), parent.Type == IS.DaldeNia.Core.Data.Consts.MarkGroupType.Model ? "<a class=\"derevo-marker open\"></a>" : string.Empty,

@@ -88,7 +88,7 @@ namespace IS.DaldeNia.DAL.NSI
                     	FROM [dbo].[MarkSet] AS [Extent1]
                         LEFT OUTER JOIN [dbo].[CarNameSet] AS [Extent3] ON [Extent1].[CarName_Id] = [Extent3].[Id]
                         WHERE [Extent3].[MarkGroup_Id] IN(" + childStr + @")
-                            AND [Extent1].[Inspectorate_Id] IN(" + insp + @")",
+                            AND [Extent1].[Inspectorate_Id] IN(" + (string.IsNullOrEmpty(insp) ? "NULL" : insp) + @")",
                             inspectorateId, zeroInspectorate, centralizedMarkReference).ToList();
                         }
                         else

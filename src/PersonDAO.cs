@@ -332,11 +332,11 @@ namespace IS.DaldeNia.DAL.NSI
                     {
                         list.Add(rayonReg);
 
-                        // Villages here are filtered by district only, not by the current region
-                        // district, and their parent is the district node, so the same villages
-                        // are added again for every region district under this district.
+                        // Villages of this region district in this district, under the region
+                        // district node.
                         var village = addressList
                             .Where(a => a.District == rayon.Name
+                                && rayonReg.Name == a.RegionDistrict
                                 && a.City == null
                                 && a.Village != null
                                 && a.Note == r.Name)
@@ -349,13 +349,13 @@ namespace IS.DaldeNia.DAL.NSI
                                 Id = Id++,
                                 Type = Consts.KladrType.Поселок,
                                 Name = x,
-                                ParentId = rayon.Id
+                                ParentId = rayonReg.Id
                             });
 
                         AddVillageList(list, village.ToList(), rayonReg, r);
 
-                        // Cities under a region district inside a district take the district node,
-                        // not the region district node, as parent.
+                        // Cities under a region district inside a district take the region
+                        // district node as parent.
                         var cityList = from a in addressList
                                        where a.District == rayon.Name
                                        && rayonReg.Name == a.RegionDistrict
@@ -369,7 +369,7 @@ namespace IS.DaldeNia.DAL.NSI
                                 Id = Id++,
                                 Type = Consts.KladrType.Город,
                                 Name = x,
-                                ParentId = rayon.Id
+                                ParentId = rayonReg.Id
                             });
 
                         AddCityList(list, city.ToList(), rayonReg, r);
@@ -396,6 +396,27 @@ namespace IS.DaldeNia.DAL.NSI
                             });
 
                     AddCityList(list, cityList2.ToList(), null, r);
+
+                    // Villages in a district that have no region district, hung directly under
+                    // the district.
+                    var villageList2 = addressList
+                        .Where(a => a.Note == r.Name
+                               && a.RegionDistrict == null
+                               && a.District == rayon.Name
+                               && a.City == null
+                               && a.Village != null)
+                        .OrderBy(a => a.Village)
+                        .Select(a => a.Village)
+                        .Distinct()
+                        .Select(x => new AddressTreeNode
+                            {
+                                Id = Id++,
+                                Type = Consts.KladrType.Поселок,
+                                Name = x,
+                                ParentId = rayon.Id
+                            });
+
+                    AddVillageList(list, villageList2.ToList(), null, r);
                 }
 
                 #endregion

@@ -69,7 +69,7 @@ namespace IS.DaldeNia.DAL.NSI
                     var model = GetById(long.Parse(id));
                     if (!string.IsNullOrEmpty(name))
                     {
-                        if (model.Name.Contains(name))
+                        if (model.Name.IndexOf(name, StringComparison.CurrentCultureIgnoreCase) >= 0)
                         {
                             listPersons.Add(model);
                         }

@@ -54,9 +54,9 @@ namespace IS.DaldeNia.DAL.NSI
         {
             if (!string.IsNullOrWhiteSpace(inn))
             {
-                // A match must differ in Number, Id and Version all at once, so a record that
-                // shares any one of them with the checked record is not reported.
-                return DbSetView.Where(x => x.Number != number && x.Id != id && x.Version != version && x.Inn == inn).ToList();
+                // A match must differ in Number and Id, so the checked record and its other
+                // versions are not reported.
+                return DbSetView.Where(x => x.Number != number && x.Id != id && x.Inn == inn).ToList();
             }
 
             return null;

@@ -234,8 +234,14 @@ namespace IS.DaldeNia.DAL.NSI
 
                 // The caller's stream is left positioned at its end after copying; rewind it
                 // before reading.
-                stream.CopyTo(memoryStream);
-                stream.Close();
+                try
+                {
+                    stream.CopyTo(memoryStream);
+                }
+                finally
+                {
+                    stream.Close();
+                }
                 return true;
             }
             catch (Exception e)

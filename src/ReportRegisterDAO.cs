@@ -316,8 +316,14 @@ namespace IS.DaldeNia.DAL.NSI
                 }
                 // Copies into the caller's stream, leaving its position at the end; the caller
                 // must rewind before reading.
-                stream.CopyTo(memoryStream);
-                stream.Close();
+                try
+                {
+                    stream.CopyTo(memoryStream);
+                }
+                finally
+                {
+                    stream.Close();
+                }
                 return true;
             }
             catch (Exception ex)

@@ -97,6 +97,9 @@ namespace IS.DaldeNia.DAL.NSI.Tests
                 Assert.Equal(new[] { 2, 0, 0 }, new[] { current.TractorCount, current.TrailerCount, current.OtherCount });
                 Assert.Equal(new[] { 0, 1, 0 }, new[] { old.TractorCount, old.TrailerCount, old.OtherCount });
                 Assert.Equal(1, regs.Single(x => x.Inspectorate_Id == b.Id).TractorCount);
+                // An inspectorate with no such registrations is listed with zeros.
+                Assert.Equal(0, dao.GetRegistrationOldByGroups(Start, End).Single(x => x.Inspectorate_Id == b.Id).TractorCount);
+                Assert.Equal(0, dao.GetRegistrationByGroups(Start, End.AddDays(-30)).Single(x => x.Inspectorate_Id == b.Id).TractorCount);
 
                 var deregistered = dao.GetDeregistrationInformation(a.Id, Start, End).Single();
                 Assert.Equal("3 2000 1", deregistered.DeregistrationReason_Id + " " + deregistered.IssueYear + " " + deregistered.CarCount);

@@ -9,7 +9,7 @@ namespace IS.DaldeNia.DAL.NSI.Tests
     public class BusinessCalendarWebDAOTests
     {
         [Fact]
-        public void CalendarGivesTheDaysOfAMonthItsYearsAndItsWorkStartDays()
+        public void CalendarGivesTheDaysOfAMonthItsYearsAndItsNonWorkingDays()
         {
             using (var uow = TestDatabase.Open())
             {
@@ -21,8 +21,8 @@ namespace IS.DaldeNia.DAL.NSI.Tests
                 }
                 var calendar = uow.DbSet<BusinessCalendar>();
                 calendar.Add(new BusinessCalendar { Date = new DateTime(2031, 3, 8), DayTypeId = (long)DayTypeEnum.WorkStart });
-                calendar.Add(new BusinessCalendar { Date = new DateTime(2031, 3, 9), DayTypeId = 2 });
-                calendar.Add(new BusinessCalendar { Date = new DateTime(2031, 4, 1), DayTypeId = 2 });
+                calendar.Add(new BusinessCalendar { Date = new DateTime(2031, 3, 9), DayTypeId = (long)DayTypeEnum.NotWork });
+                calendar.Add(new BusinessCalendar { Date = new DateTime(2031, 4, 1), DayTypeId = (long)DayTypeEnum.NotWork });
                 calendar.Add(new BusinessCalendar { Date = new DateTime(2032, 1, 1), DayTypeId = (long)DayTypeEnum.WorkStart });
                 uow.SaveChanges();
 
@@ -38,7 +38,7 @@ namespace IS.DaldeNia.DAL.NSI.Tests
                 Assert.Contains(2032, years);
                 Assert.Equal(years.Distinct().Count(), years.Count);
 
-                Assert.Equal(new[] { new DateTime(2031, 3, 8), new DateTime(2032, 1, 1) },
+                Assert.Equal(new[] { new DateTime(2031, 3, 9), new DateTime(2031, 4, 1) },
                     dao.GetAllNotWorkDays().Where(x => x.Date.Value.Year > 2030).Select(x => x.Date.Value).OrderBy(x => x));
                 Assert.Equal(2, dao.GEtDay(new DateTime(2031, 3, 9, 15, 30, 0)).DayTypeId);
             }

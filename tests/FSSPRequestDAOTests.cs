@@ -145,7 +145,8 @@ namespace IS.DaldeNia.DAL.NSI.Tests
                 Assert.Equal(new[] { missing.Id, edited.Id }, filter(false, false, true));
                 var page = dao.Get(request.Id, false, out int count, 0, 10, "Name:true", SearchBy("Name", "е"), null, true, true, true);
                 Assert.Equal(new[] { missing.Id, found.Id }, page.Select(x => x.Id));
-                Assert.Equal(3, count);
+                // The count follows the search filter.
+                Assert.Equal(2, count);
                 Assert.Equal(2, dao.GetWithItems(request.Id, true).Count);
                 Assert.Equal("Ответ", dao.GetWithItems(request.Id, false).Single(x => x.Id == found.Id).FSSPReplyItem.Name);
                 Assert.Equal(request.Id, dao.GetByIdWithItems(found.Id).FSSPRequest.Id);
@@ -218,6 +219,7 @@ namespace IS.DaldeNia.DAL.NSI.Tests
             Data d;
             FSSPRequestItem item;
             FSSPReply reply;
+            long carId;
             using (var uow = TestDatabase.Open())
             {
                 d = Seed(uow);
@@ -234,6 +236,7 @@ namespace IS.DaldeNia.DAL.NSI.Tests
             {
                 var dao = new FSSPReplyCarDAO(uow);
                 var car = dao.Get(item.Id).Single();
+                carId = car.Id;
                 Assert.Equal(d.Car.WorkNumber, car.ZalodNumber);
                 Assert.Empty(dao.Get(-1));
                 Assert.Equal(item.Id, dao.GetByIdWithReplyItem(car.Id).FSSPReplyItem.FSSPRequestItem.Id);
@@ -247,6 +250,14 @@ namespace IS.DaldeNia.DAL.NSI.Tests
                 Assert.Equal(0, count);
                 Assert.Equal(7, new FSSPReplyItemDAO(uow).GetReplyUtmByRequestItem(item).UtmNumber);
                 Assert.Equal(d.Region, new FSSPRequestItemDAO(uow).FindReplyItem(Item(new FSSPRequest(), d.A.Fullname, d.A.Inn), false, true, uow).Address);
+            }
+            // Tracked cars whose reply item or request item is not loaded are passed over.
+            using (var uow = TestDatabase.Open())
+            {
+                uow.DbSet<FSSPReplyCar>().Find(carId);
+                var dao = new FSSPReplyCarDAO(uow);
+                Assert.Empty(dao.GetWithOwner(item));
+                Assert.Empty(dao.Get(item.Id));
             }
             using (var uow = new UnitOfWork(true))
             {

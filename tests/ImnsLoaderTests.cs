@@ -104,13 +104,17 @@ namespace IS.DaldeNia.DAL.NSI.Tests
         public void AutomaticExportZipsAndRecordsRowsThenSendsOnlyChanges()
         {
             var a = Physical();
+            a.IdentityDocumentNumber = "1012345678";
             var b = Juridical("12");
             var loader = Loader(a, b);
             loader.isAuto = true;
             var files = new Dictionary<string, string>();
             loader.PrintReportImnsXml_2017(ref files, out var path, out var fileName, out var zip, out var errors);
             Assert.Equal(loader.requestId, fileName);
-            Assert.Contains("ТипДок=\"0\"", Unzip(zip, fileName));
+            var first = Unzip(zip, fileName);
+            Assert.Contains("ТипДок=\"0\"", first);
+            // A ten-digit passport number goes out with its spaces.
+            Assert.Contains("СерНомДок=\"10 12 345678\"", first);
             Assert.Contains("\"КПП\" не соответствует формату", Encoding.UTF8.GetString(errors));
             Assert.False(File.Exists(path));
             using (var uow = TestDatabase.Open())
@@ -124,6 +128,7 @@ namespace IS.DaldeNia.DAL.NSI.Tests
             var changed = Juridical("12", b.Id);
             changed.Mark = "Т-150";
             var same = Physical(a.Id);
+            same.IdentityDocumentNumber = "1012345678";
             loader = Loader(same, changed);
             loader.isAuto = true;
             loader.PrintReportImnsXml_2017(ref files, out path, out fileName, out zip, out errors);

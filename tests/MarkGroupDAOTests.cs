@@ -44,6 +44,7 @@ namespace IS.DaldeNia.DAL.NSI.Tests
                 var insp = Inspectorate(uow);
                 var parent = Group(uow, MarkGroupConsts.Agricultural, false);
                 var leaf = Group(uow, parent.Id, true, 3);
+                leaf.Name = "<b>" + leaf.Name + "</b>";
                 var carName = CarName(uow, leaf, insp, "ТЕСТ");
                 CarName(uow, leaf, insp, "ТЕСТ");
                 CarName(uow, leaf, insp, null, false);
@@ -71,17 +72,24 @@ namespace IS.DaldeNia.DAL.NSI.Tests
                 html = dao.GetOrderByLevelMarkGroupTreeForUniversalSearch(parentNode, 0, tree, null, 3);
                 Assert.Contains(string.Format("selectAllMark('{0}', '{1}')", carName.Id, leaf.Id), html);
                 Assert.DoesNotContain(tractorName.Name, html);
+                // A group name with markup is shown as text.
+                Assert.Contains(System.Net.WebUtility.HtmlEncode(leaf.Name), html);
+                Assert.DoesNotContain(leaf.Name, html);
 
                 var checkedIds = new List<long> { twin.Id };
                 var item = new MarkDAO(uow).Get(parentNode, tree, ref checkedIds, null).Single();
                 Assert.Equal(new[] { mark.Id, twin.Id }, item.IdList.OrderBy(x => x));
                 Assert.True(item.IsChecked);
                 Assert.Equal(2, new MarkDAO(uow).Get(nameNode, tree, ref checkedIds, insp.Id).Single().IdList.Count);
+                // Group nodes carry no inspectorate, so with an inspectorate given they select no mark.
+                var groups = tree.Where(x => x.Type == MarkGroupType.MarkGroup).ToList();
+                Assert.Empty(new MarkDAO(uow).Get(parentNode, groups, ref checkedIds, insp.Id));
 
                 var webDao = new MarkWebDAO(uow);
                 var grouped = webDao.GetGroupedMark(parentNode, tree, null, false, null);
                 Assert.Equal(leaf.Id, grouped.Single().MarkGroupId);
                 Assert.Equal(mark.Name, webDao.GetGroupedMark(nameNode, tree, insp.Id, false, null).Single().Name);
+                Assert.Empty(webDao.GetGroupedMark(parentNode, groups, insp.Id, false, null));
                 var ids = new List<long>();
                 webDao.GetMarkIdForUniversalSearch(grouped, ref ids);
                 Assert.Equal(new[] { mark.Id, twin.Id }, ids.OrderBy(x => x));

@@ -130,7 +130,8 @@ namespace IS.DaldeNia.DAL.NSI.Tests
                 Assert.Contains(inn, dao.CheckPerson(new PhysicalPerson { Inn = inn }));
                 Assert.Single(dao.GetByPersonInn(inn));
                 Assert.Single(dao.GetByPersonInnForCreate(0, inn));
-                Assert.Empty(dao.GetByPersonInnForUpdate(0, 0, first.Version, inn));
+                // Another person with the same INN counts whatever its version.
+                Assert.Single(dao.GetByPersonInnForUpdate(0, 0, first.Version, inn));
 
                 // Two versions of one person count as one result; another inspectorate has none.
                 Assert.Equal(first.Number, dao.FindPhysicalPersonNumber(Physical(region, first.Surname), false, true, inspectorate, out var count));
@@ -160,6 +161,7 @@ namespace IS.DaldeNia.DAL.NSI.Tests
                 Assert.Equal(person.Id, dao.GetByNameAndInn(person.Name, inn).Id);
                 Assert.Single(dao.GetByJuridicalPersonInnKppForCreate(0, inn, person.Kpp));
                 Assert.Empty(dao.GetByJuridicalPersonInnKppForUpdate(0, person.Id, 1, inn, person.Kpp));
+                Assert.Single(dao.GetByJuridicalPersonInnKppForUpdate(0, 0, person.Version, inn, person.Kpp));
                 Assert.Equal(new[] { person.Id }, new PersonDAO(uow).FindJuridicalIdsForMpgu(null, null, person.Ogrn));
                 Assert.Equal(new[] { person.Id }, new PersonDAO(uow).FindJuridicalIdsForMpgu(inn, person.Kpp, " "));
             }
@@ -266,6 +268,15 @@ namespace IS.DaldeNia.DAL.NSI.Tests
                 var filtered = dao.GetFilteredAndOrderData(all, new Dictionary<string, SearchItem> { { "FullName", new SearchItem { Value = "ов и" } } },
                     new Dictionary<string, string>(), "FullName DESC", "FullName");
                 Assert.Equal(new[] { "Белов Иван", "Абрамов Иван" }, filtered.Select(x => x.FullName));
+
+                // In a district, cities and villages hang once under their region district, and
+                // villages without one under the district.
+                var other = AddRegion(uow, out var otherInspectorate);
+                foreach (var x in new (string, string, string)[] { ("РР3", "Город3", null), ("РР4", null, "Посёлок4"), (null, null, "Посёлок5") })
+                    Save(uow, Physical(other, "Кузнецов", null, otherInspectorate), p => { p.District = "Д3"; p.RegionDistrict = x.Item1; p.City = x.Item2; p.Village = x.Item3; });
+                var branch = dao.GetAddressTree(otherInspectorate, null, true);
+                string Parent(string name) => branch.Single(n => n.Id == branch.Single(c => c.Name == name).ParentId).Name;
+                Assert.Equal(new[] { "РР3", "РР4", "Д3" }, new[] { Parent("Город3"), Parent("Посёлок4"), Parent("Посёлок5") });
             }
         }
 

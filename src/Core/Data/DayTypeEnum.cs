@@ -5,6 +5,7 @@ namespace IS.DaldeNia.Core.Data
     /// </summary>
     public enum DayTypeEnum : long
     {
-        WorkStart = 1
+        WorkStart = 1,
+        NotWork = 2
     }
 }
