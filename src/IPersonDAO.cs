@@ -4,7 +4,7 @@ using IS.DaldeNia.Platform.Core.Data;
 
 namespace IS.DaldeNia.DAL.NSI
 {
-    public interface IPersonDAO1
+    public interface IPersonDAO
     {
         long? GetMaxNumber();
     }

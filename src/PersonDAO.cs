@@ -14,7 +14,7 @@ namespace IS.DaldeNia.DAL.NSI
     /// <summary>
     /// DAO для работы с Person в контексте NSI.
     /// </summary>
-    public class PersonDAO : PersonDAOPlatform, IPersonDAO1
+    public class PersonDAO : PersonDAOPlatform, IPersonDAO
     {
         /// <summary>
         /// Node ids are taken from this counter and never reset, so calling GetAddressTree again on
@@ -618,8 +618,8 @@ namespace IS.DaldeNia.DAL.NSI
 
         /// <summary>
         /// Explicit interface implementation that forwards to the base class, so the method is
-        /// reachable through IPersonDAO1 without being part of this class's public surface.
+        /// reachable through IPersonDAO without being part of this class's public surface.
         /// </summary>
-        long? IPersonDAO1.GetMaxNumber() { return base.GetMaxNumber(); }
+        long? IPersonDAO.GetMaxNumber() { return base.GetMaxNumber(); }
     }
 }

@@ -206,7 +206,7 @@ namespace IS.DaldeNia.DAL.NSI.Tests
                 using (var other = TestDatabase.Open())
                     Assert.False(other.DbSet<Person>().Any(x => x.Fullname.StartsWith(surname) && x.IsActive));
 
-                var max = ((IPersonDAO1)new PersonDAO(uow)).GetMaxNumber().Value;
+                var max = ((IPersonDAO)new PersonDAO(uow)).GetMaxNumber().Value;
                 var dao = new PhysicalPersonDAO(uow);
                 dao.SavePhysicalList(new List<PhysicalPerson> { Physical(region, surname, 1), Physical(region, surname, 1) });
                 dao.SavePhysicalList(new List<PhysicalPerson> { Physical(region, surname), Physical(region, surname) }, true);
