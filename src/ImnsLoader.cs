@@ -27,9 +27,9 @@ namespace IS.DaldeNia.DAL.NSI
         public Imns imns;
         public string informationType;
         /// <summary>
-        /// 0x76c is 1900, so CheckDate rejects any date on or before 01.01.1900.
+        /// CheckDate rejects any date on or before 01.01.1900.
         /// </summary>
-        private static DateTime MINDATE = new DateTime(0x76c, 1, 1); 
+        private static DateTime MINDATE = new DateTime(1900, 1, 1); 
         public bool useGuid;
         public bool isLogTxt;
         public bool isCorrecting;
@@ -251,9 +251,9 @@ namespace IS.DaldeNia.DAL.NSI
                         file.ОписПерСвед.ДатаДок = string.Format("{0:" + dateFormat + "}", currentDateTime);
                         if (nodeInfoType == ФайлТипИнф.S)
                         {
-                            // 0x7d0 is 2000. This only logs an error, and the year is still filled
+                            // This only logs an error, and the year is still filled
                             // in below.
-                            if (this.endDate.HasValue && this.endDate.Value.Year < 0x7d0)
+                            if (this.endDate.HasValue && this.endDate.Value.Year < 2000)
                             {
                                 IS.DaldeNia.Core.Data.ImnsHelper.LogOrShowException(this.isLogTxt, @"Недопустимое значение реквизита ""Год, по состоянию на 1 января которого представляются сведения""", ref result);
                             }
@@ -330,7 +330,7 @@ namespace IS.DaldeNia.DAL.NSI
                             // Each pass builds one ФайлДокумент for one view row. In auto mode a
                             // row can be skipped here with continue, and then neither a document
                             // nor a tracking record is made for it.
-                            for (int index = 0; index <= (carList.Count - 1); index = (index + 1))
+                            for (int index = 0; index < carList.Count; index++)
                             {
                                 CarImnsView item = carList[index];
                                 bool recordEditType = false;

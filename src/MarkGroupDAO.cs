@@ -88,7 +88,7 @@ namespace IS.DaldeNia.DAL.NSI
             // The walk climbs until the parent is group 1. It then answers true only when the
             // group directly under 1 has Id 3, so this method and the later lookups fail if the
             // cached list lacks any group on the path.
-            while (rootMarkGroup.Id != 1L)
+            while (rootMarkGroup.Id != MarkGroupConsts.Main)
             {
                 loopProtector++;
                 // At most ten climbs. A deeper chain or a parent cycle ends with false instead of
@@ -107,7 +107,7 @@ namespace IS.DaldeNia.DAL.NSI
 
             // Here markGroup is the ancestor whose parent is group 1. For a chain 7 → 3 → 1 it is
             // group 3, so the result is true.
-            return markGroup.Id == 3L;
+            return markGroup.Id == MarkGroupConsts.Trailer;
         }
 
         /// <param name="context">Контекст транзакции</param>
