@@ -53,7 +53,7 @@ namespace IS.DaldeNia.DAL.NSI
         {
             return this._unitOfWork.ExecuteQuery<AddMarkRequestView>(
                 "SELECT * FROM vwAddMarkRequestActual WHERE Id = {0} ", 
-                new object[] { id }).Single();
+                id).Single();
         }
     }
 }

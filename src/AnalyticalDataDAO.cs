@@ -23,7 +23,7 @@ namespace IS.DaldeNia.DAL.NSI
         public AnalyticalData GetByTypeAndPeriodAndInspectorateId(int type, Byte periodType, long inspectorateId)
         {
             return DbSet.SingleOrDefault(x => x.Type == type
-                && (int?)x.PeriodType == periodType
+                && x.PeriodType == periodType
                 && x.Inspectorate_Id == inspectorateId);
         }
 
@@ -34,7 +34,7 @@ namespace IS.DaldeNia.DAL.NSI
         public List<AnalyticalData> GetByTypeAndPeriodAndInspectorateId(Byte periodType, long inspectorateId)
         {
             return DbSet.Where(x =>
-                (int?)x.PeriodType == periodType
+                x.PeriodType == periodType
                 && x.Inspectorate_Id == inspectorateId).ToList();
         }
 

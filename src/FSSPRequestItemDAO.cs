@@ -210,7 +210,7 @@ namespace IS.DaldeNia.DAL.NSI
             if (!string.IsNullOrWhiteSpace(INN))
             {
                 cnt =
-                    _unitOfWork.ExecuteQuery<int>("SELECT COUNT(distinct number) FROM vwPersonCommon WHERE Inn = {0} and Inspectorate_Id=ISNULL({1},Inspectorate_Id)", INN, Current.IsMain ? null : (object)Current.Inspectorate_Id).ToList().FirstOrDefault();
+                    _unitOfWork.ExecuteQuery<int>("SELECT COUNT(distinct number) FROM vwPersonCommon WHERE Inn = {0} and Inspectorate_Id=ISNULL({1},Inspectorate_Id)", INN, Current.IsMain ? null : Current.Inspectorate_Id).ToList().FirstOrDefault();
                 if (cnt > 0)
                 {
                     return cnt;
@@ -229,7 +229,7 @@ namespace IS.DaldeNia.DAL.NSI
                     @"SELECT COUNT(distinct number) FROM vwPersonCommon WHERE Inspectorate_Id=ISNULL({1},Inspectorate_Id) AND Id in (
                         SELECT Id FROM PersonSet_PhysicalPerson where NameForFssp = {0}
                         UNION
-                        SELECT Id FROM PersonSet_JuridicalPerson where NameForFssp = {0})", name, Current.IsMain ? null : (object)Current.Inspectorate_Id).ToList().FirstOrDefault();
+                        SELECT Id FROM PersonSet_JuridicalPerson where NameForFssp = {0})", name, Current.IsMain ? null : Current.Inspectorate_Id).ToList().FirstOrDefault();
                 if (cnt > 0)
                 {
                     return cnt;
@@ -244,7 +244,7 @@ namespace IS.DaldeNia.DAL.NSI
         {
             // Returns the birth date from the highest Number row; legal persons and unknown ids
             // give null.
-            return _unitOfWork.ExecuteQuery<DateTime?>("SELECT  Birthdate FROM vwPersonCommon WHERE Id = {0} AND Inspectorate_Id=ISNULL({1},Inspectorate_Id)  ORDER BY Number DESC", person_Id, Current.IsMain ? null : (object)Current.Inspectorate_Id).ToList().FirstOrDefault();
+            return _unitOfWork.ExecuteQuery<DateTime?>("SELECT  Birthdate FROM vwPersonCommon WHERE Id = {0} AND Inspectorate_Id=ISNULL({1},Inspectorate_Id)  ORDER BY Number DESC", person_Id, Current.IsMain ? null : Current.Inspectorate_Id).ToList().FirstOrDefault();
         }
 
         public DateTime? GetPersonBirthdate(string personName, string inn)
@@ -253,7 +253,7 @@ namespace IS.DaldeNia.DAL.NSI
 
             if (!string.IsNullOrWhiteSpace(inn))
             {
-                result = _unitOfWork.ExecuteQuery<DateTime?>("SELECT TOP(1) Birthdate FROM vwPersonCommon WHERE  Inn = {0} AND Inspectorate_Id=ISNULL({1},Inspectorate_Id)", inn, Current.IsMain ? null : (object)Current.Inspectorate_Id).ToList().FirstOrDefault();
+                result = _unitOfWork.ExecuteQuery<DateTime?>("SELECT TOP(1) Birthdate FROM vwPersonCommon WHERE  Inn = {0} AND Inspectorate_Id=ISNULL({1},Inspectorate_Id)", inn, Current.IsMain ? null : Current.Inspectorate_Id).ToList().FirstOrDefault();
                 if (result != null)
                 {
                     return result;
@@ -263,7 +263,7 @@ namespace IS.DaldeNia.DAL.NSI
             {
                 personName = personName.ToUpper().Replace("\"", "").Replace("'", "").Replace("*", "").Replace("(", "").Replace(")", "").Replace("-", "").Replace("_", "").Replace("#", "").Replace(" ", "").Replace("Ё", "Е");
 
-                result = _unitOfWork.ExecuteQuery<DateTime?>("SELECT TOP(1) Birthdate FROM vwPersonCommon WHERE  nameForFssp = {0} AND Inspectorate_Id=ISNULL({1},Inspectorate_Id)", personName, Current.IsMain ? null : (object)Current.Inspectorate_Id).ToList().FirstOrDefault();
+                result = _unitOfWork.ExecuteQuery<DateTime?>("SELECT TOP(1) Birthdate FROM vwPersonCommon WHERE  nameForFssp = {0} AND Inspectorate_Id=ISNULL({1},Inspectorate_Id)", personName, Current.IsMain ? null : Current.Inspectorate_Id).ToList().FirstOrDefault();
                 if (result != null)
                 {
                     return result;
@@ -278,7 +278,7 @@ namespace IS.DaldeNia.DAL.NSI
             // A null id or an unknown id gives Number 0.
             var personNumber = _unitOfWork.ExecuteQuery<long>("SELECT Number FROM PersonSet WHERE Id = {0}", person_Id).FirstOrDefault();
 
-            return _unitOfWork.ExecuteQuery<int>("SELECT count(Id) FROM vwCar WHERE PersonNumber = {0} and IsArchive = 0 AND Inspectorate_Id=ISNULL({1},Inspectorate_Id)", personNumber, Current.IsMain ? null : (object)Current.Inspectorate_Id).ToList().FirstOrDefault();
+            return _unitOfWork.ExecuteQuery<int>("SELECT count(Id) FROM vwCar WHERE PersonNumber = {0} and IsArchive = 0 AND Inspectorate_Id=ISNULL({1},Inspectorate_Id)", personNumber, Current.IsMain ? null : Current.Inspectorate_Id).ToList().FirstOrDefault();
         }
 
         public int? GetPersonCarCount(string personName, string inn)
@@ -287,7 +287,7 @@ namespace IS.DaldeNia.DAL.NSI
 
             if (!string.IsNullOrWhiteSpace(inn))
             {
-                result = _unitOfWork.ExecuteQuery<int>("SELECT COUNT(Id) FROM vwCar WHERE Inn = {0} and IsArchive = 0 AND Inspectorate_Id=ISNULL({1},Inspectorate_Id)", inn, Current.IsMain ? null : (object)Current.Inspectorate_Id).ToList().FirstOrDefault();
+                result = _unitOfWork.ExecuteQuery<int>("SELECT COUNT(Id) FROM vwCar WHERE Inn = {0} and IsArchive = 0 AND Inspectorate_Id=ISNULL({1},Inspectorate_Id)", inn, Current.IsMain ? null : Current.Inspectorate_Id).ToList().FirstOrDefault();
                 if (result > 0)
                 {
                     return result;
@@ -299,7 +299,7 @@ namespace IS.DaldeNia.DAL.NSI
 
                 // First checks that some owner has this name; without one the result is null
                 // instead of 0.
-                result = _unitOfWork.ExecuteQuery<int>("SELECT  Count(Number) FROM vwPersonCommon where NameForFssp = {0} AND Inspectorate_Id=ISNULL({1},Inspectorate_Id)", personName, Current.IsMain ? null : (object)Current.Inspectorate_Id).ToList().FirstOrDefault();
+                result = _unitOfWork.ExecuteQuery<int>("SELECT  Count(Number) FROM vwPersonCommon where NameForFssp = {0} AND Inspectorate_Id=ISNULL({1},Inspectorate_Id)", personName, Current.IsMain ? null : Current.Inspectorate_Id).ToList().FirstOrDefault();
 
                 if (result == 0)
                 {
@@ -308,7 +308,7 @@ namespace IS.DaldeNia.DAL.NSI
 
                 // After the name check, 0 is returned as a real count, meaning the owner exists
                 // but has no active machines.
-                result = _unitOfWork.ExecuteQuery<int>("SELECT Count(id) FROM vwCar WHERE PersonNumber in (SELECT Number FROM vwPersonCommon where NameForFssp = {0} AND Inspectorate_Id=ISNULL({1},Inspectorate_Id)) AND IsArchive = 0", personName, Current.IsMain ? null : (object)Current.Inspectorate_Id).ToList().FirstOrDefault();
+                result = _unitOfWork.ExecuteQuery<int>("SELECT Count(id) FROM vwCar WHERE PersonNumber in (SELECT Number FROM vwPersonCommon where NameForFssp = {0} AND Inspectorate_Id=ISNULL({1},Inspectorate_Id)) AND IsArchive = 0", personName, Current.IsMain ? null : Current.Inspectorate_Id).ToList().FirstOrDefault();
 
                 return result;
             }
@@ -399,7 +399,7 @@ namespace IS.DaldeNia.DAL.NSI
                             Name = person.Fullname,
                             INN = person.Inn,
                             Person_Id = person.Id,
-                            Inspector_Id = inspectorId==null?(long?)Current.Inspector_Id:inspectorId,
+                            Inspector_Id = inspectorId==null?Current.Inspector_Id:inspectorId,
                         };
                         if (person.IsPhysical)
                         {
@@ -483,7 +483,7 @@ namespace IS.DaldeNia.DAL.NSI
                     BirthDate
                 from vwPersonCommon where Inspectorate_Id=ISNULL({2},Inspectorate_Id)" + requestUtmFilter + @") p
                 where p.NameNew={0} or Inn={1}";
-            var persons = _unitOfWork.ExecuteQuery<FsspPerson>(query, newName, i.INN, Current.IsMain ? null : (object)Current.Inspectorate_Id).ToList();
+            var persons = _unitOfWork.ExecuteQuery<FsspPerson>(query, newName, i.INN, Current.IsMain ? null : Current.Inspectorate_Id).ToList();
 
 
 

@@ -178,13 +178,13 @@ namespace IS.DaldeNia.DAL.NSI
                 }
                 else if (this.useGuid)
                 {
-                    fileName = string.Format("VO_GTNTS_{0}_{1}{2}_{3:yyyyMMdd}_{4}", new object[] { this.imns.ImnsCode, this.inspectorateINN, this.inspectorateKPP, currentDateTime, stringGuid });
+                    fileName = string.Format("VO_GTNTS_{0}_{1}{2}_{3:yyyyMMdd}_{4}", this.imns.ImnsCode, this.inspectorateINN, this.inspectorateKPP, currentDateTime, stringGuid);
                 }
                 else
                 {
                     // The counter is incremented only in this branch. The other naming branches
                     // leave imnsFileNumber, and so the return value, unchanged.
-                    fileName = string.Format("VO_GTNTS_{0}_{1}{2}_{3:yyyyMMdd}_{4:00}", new object[] { this.imns.ImnsCode, this.inspectorateINN, this.inspectorateKPP, currentDateTime, this.imnsFileNumber });
+                    fileName = string.Format("VO_GTNTS_{0}_{1}{2}_{3:yyyyMMdd}_{4:00}", this.imns.ImnsCode, this.inspectorateINN, this.inspectorateKPP, currentDateTime, this.imnsFileNumber);
                     this.imnsFileNumber++;
                 }
                 string result = "";
@@ -504,11 +504,11 @@ namespace IS.DaldeNia.DAL.NSI
                                         {
                                             // Midpoints round away from zero, so 0.25 gives 0.3
                                             // and 0.35 gives 0.4.
-                                            item.EnginePowerKW = (decimal)Math.Round(((decimal)item.EnginePowerLS * (decimal)0.73549875), 1, MidpointRounding.AwayFromZero);
+                                            item.EnginePowerKW = Math.Round(((decimal)item.EnginePowerLS * 0.73549875m), 1, MidpointRounding.AwayFromZero);
                                         }
                                         else if (item.EnginePowerKW != null && item.EnginePowerKW > 0)
                                         {
-                                            item.EnginePowerLS = (decimal)Math.Round(((decimal)Math.Round((decimal)item.EnginePowerKW, 1, MidpointRounding.AwayFromZero) / (decimal)0.73549875), 2);
+                                            item.EnginePowerLS = Math.Round((Math.Round((decimal)item.EnginePowerKW, 1, MidpointRounding.AwayFromZero) / 0.73549875m), 2);
                                         } 
                                     }
 
@@ -524,19 +524,19 @@ namespace IS.DaldeNia.DAL.NSI
                                     if (item.EnginePowerKW != null && item.EnginePowerKW > 0)  
                                     { //мощь двигателя в киловаттах
                                         //1 лошадниная сила равна 0,73549875 киловаттam
-                                        if (item.EnginePowerLS != null && (decimal)Math.Round(((decimal)item.EnginePowerLS * (decimal)0.73549875), 1) != (decimal)Math.Round(((decimal)item.EnginePowerKW), 1)
-                                            && (decimal)Math.Round(((decimal)Math.Round(((decimal)item.EnginePowerLS * (decimal)0.73549875), 2)), 1) != (decimal)Math.Round(((decimal)item.EnginePowerKW), 1))
+                                        if (item.EnginePowerLS != null && Math.Round(((decimal)item.EnginePowerLS * 0.73549875m), 1) != Math.Round(((decimal)item.EnginePowerKW), 1)
+                                            && Math.Round((Math.Round(((decimal)item.EnginePowerLS * 0.73549875m), 2)), 1) != Math.Round(((decimal)item.EnginePowerKW), 1))
                                         {
-                                            документ.СвТС.МощДвигКВт = (decimal)Math.Round(((decimal)item.EnginePowerKW), 1);
+                                            документ.СвТС.МощДвигКВт = Math.Round(((decimal)item.EnginePowerKW), 1);
 
-                                            IS.DaldeNia.Core.Data.ImnsHelper.LogOrShowException(this.isLogTxt, string.Format("{0} Мощн. {1} Л.с, {2} кВт. Не соответствие значений \"Мощность двигателя (Л.с.)\" и \"Мощность двигателя (КВт)\".\n 1 л.с. = 0,73549875 кВт.", stringHelper, item.EnginePowerLS, (decimal)Math.Round(((decimal)item.EnginePowerKW), 1)), ref result);
+                                            IS.DaldeNia.Core.Data.ImnsHelper.LogOrShowException(this.isLogTxt, string.Format("{0} Мощн. {1} Л.с, {2} кВт. Не соответствие значений \"Мощность двигателя (Л.с.)\" и \"Мощность двигателя (КВт)\".\n 1 л.с. = 0,73549875 кВт.", stringHelper, item.EnginePowerLS, Math.Round(((decimal)item.EnginePowerKW), 1)), ref result);
                                         }
                                         else 
                                         {//если косвенная проверка, попыдает корректное значение
                                             // When the values match, the kW sent is the one
                                             // recomputed from horsepower, so the exact rounding is
                                             // always the same.
-                                            документ.СвТС.МощДвигКВт = item.EnginePowerLS != null ? (decimal)Math.Round(((decimal)item.EnginePowerLS * (decimal)0.73549875), 1) : (decimal)Math.Round(((decimal)item.EnginePowerKW), 1);
+                                            документ.СвТС.МощДвигКВт = item.EnginePowerLS != null ? Math.Round(((decimal)item.EnginePowerLS * 0.73549875m), 1) : Math.Round(((decimal)item.EnginePowerKW), 1);
                                         }
                                         документ.СвТС.МощДвигКВтSpecified = true;
                                     }
@@ -851,7 +851,7 @@ namespace IS.DaldeNia.DAL.NSI
                                         // matching the pattern.
                                         if (!CheckIdentity(item.IdentityDocumentTypeCode.Value, identityDocumentNumber))
                                         {
-                                            if (!((List<int>)IdentityDocumentCode.Keys.ToList<int>()).Contains(item.IdentityDocumentTypeCode.Value))
+                                            if (!IdentityDocumentCode.Keys.ToList<int>().Contains(item.IdentityDocumentTypeCode.Value))
                                             {
                                                 IS.DaldeNia.Core.Data.ImnsHelper.LogOrShowException(this.isLogTxt, stringHelper + @" Код вида документа, удостоверяющего личность не соответствует справочнику ФНС ""Виды документов, удостоверяющих личность"" (СПДУЛ)", ref result);
                                             }
@@ -1176,7 +1176,7 @@ namespace IS.DaldeNia.DAL.NSI
                 return (regex.Matches(serieNumber).Count > 0);
             }
 
-            return (((List<int>)IdentityDocumentCode.Keys.ToList<int>()).Contains(codeIdentity) && new Regex(IdentityDocumentCode[codeIdentity]).IsMatch(serieNumber));
+            return (IdentityDocumentCode.Keys.ToList<int>().Contains(codeIdentity) && new Regex(IdentityDocumentCode[codeIdentity]).IsMatch(serieNumber));
         }
 
         private static bool isVinEmpty(string vin)

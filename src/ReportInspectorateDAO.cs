@@ -55,7 +55,7 @@ namespace IS.DaldeNia.DAL.NSI
                 if (!(param is ReportInspectorateQueryParam))
                     throw new Exception("BaseQueryParam невозможно привести к типу ReportInspectorateQueryParam.");
 
-                var reportRegisterId = ((ReportInspectorateQueryParam)(object)param).ReportRegister_Id;
+                var reportRegisterId = ((ReportInspectorateQueryParam)param).ReportRegister_Id;
 
                 // An empty result means the register has no reports yet, not an error.
                 return DbSetView
