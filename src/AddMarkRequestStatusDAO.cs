@@ -38,8 +38,7 @@ namespace IS.DaldeNia.DAL.NSI
         {
             // Sorting is descending by AddDate, so FirstOrDefault yields the newest status; null
             // when the request has no statuses.
-            AddMarkRequestStatus status = DbSet.Where(x => x.AddMarkRequest_Id == addMarkRequestId).OrderByDescending(x => x.AddDate).ToList().FirstOrDefault();
-            return status;
+            return DbSet.Where(x => x.AddMarkRequest_Id == addMarkRequestId).OrderByDescending(x => x.AddDate).ToList().FirstOrDefault();
         }
 
         public List<AddMarkRequestStatus> GetAllByRequestId(long addMarkRequest_Id)

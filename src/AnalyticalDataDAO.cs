@@ -42,36 +42,28 @@ namespace IS.DaldeNia.DAL.NSI
         {
             // Note the argument order: inspectorate first, then the dates, matching the function
             // signature, unlike this method's own parameter order.
-            var _listData = _unitOfWork.ExecuteQuery<CarReportView>("SELECT * FROM dbo.fnCountCarByGroup ({0}, {1}, {2})",
+            return _unitOfWork.ExecuteQuery<CarReportView>("SELECT * FROM dbo.fnCountCarByGroup ({0}, {1}, {2})",
                 inspectorateId, startDate, endDate).ToList();
-
-            return _listData;
         }
 
         public List<CheckupExecutionPlanData> GetDataCheckupExecutionPlan(DateTime startDate, DateTime endDate, long? inspectorate_Id)
         {
             // Also passes inspectorate first; the dates are non-nullable, so the function always
             // receives a bounded range.
-            var _data = _unitOfWork.ExecuteQuery<CheckupExecutionPlanData>("SELECT * FROM dbo.fnGetCheckupDiagramByDate({0}, {1}, {2})",
+            return _unitOfWork.ExecuteQuery<CheckupExecutionPlanData>("SELECT * FROM dbo.fnGetCheckupDiagramByDate({0}, {1}, {2})",
                 inspectorate_Id, startDate, endDate).ToList();
-
-            return _data;
         }
 
         public List<CarRegistrationAndDeregistrationData> GetDataCarRegistrationAndDeregistration(long? inspectorate_Id, DateTime startDate, DateTime endDate)
         {
-            var _data = _unitOfWork.ExecuteQuery<CarRegistrationAndDeregistrationData>("SELECT * FROM dbo.fnGetCarRegistrationAndDeregistrationDiagramByDate({0}, {1}, {2})",
+            return _unitOfWork.ExecuteQuery<CarRegistrationAndDeregistrationData>("SELECT * FROM dbo.fnGetCarRegistrationAndDeregistrationDiagramByDate({0}, {1}, {2})",
                 inspectorate_Id, startDate, endDate).ToList();
-
-            return _data;
         }
 
         public List<AdministrativeViolationData> GetDataAdministrativeViolation(long? inspectorate_Id, DateTime startDate, DateTime endDate)
         {
-            var _data = _unitOfWork.ExecuteQuery<AdministrativeViolationData>("SELECT * FROM dbo.fnGetAdministrativeViolationByDiagramByDate({0}, {1}, {2})",
+            return _unitOfWork.ExecuteQuery<AdministrativeViolationData>("SELECT * FROM dbo.fnGetAdministrativeViolationByDiagramByDate({0}, {1}, {2})",
                 inspectorate_Id, startDate, endDate).ToList();
-
-            return _data;
         }
     }
 }

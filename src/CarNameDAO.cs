@@ -71,13 +71,11 @@ namespace IS.DaldeNia.DAL.NSI
 
             // Code 0 marks the central inspectorate: the centralized mode takes only its rows,
             // otherwise only the given inspectorate's. The query is returned unexecuted.
-            IQueryable<CarName> whereQuery = DbSet
+            return DbSet
                     .Where(x =>
                         (!onlyActive || x.IsActive) &&
                         ((!centralizedMarkReference && x.Inspectorate.Id == inspectorate_Id) || (centralizedMarkReference && x.Inspectorate.Code == 0)) &&
                         selectedMarkGroupIdList.Contains(x.MarkGroup.Id));
-
-            return whereQuery;
         }
 
         /// <param name="curretnInsp">Может быть null только для главного филиала.</param>
@@ -94,15 +92,13 @@ namespace IS.DaldeNia.DAL.NSI
                     {
                         // The inner query already limits rows to curretnInsp, so this extra filter
                         // keeps the same rows.
-                        var loadedCarNames = GetCarNamesInMarkGroup(markGroup, curretnInsp.Id, onlyActive,
+                        list = GetCarNamesInMarkGroup(markGroup, curretnInsp.Id, onlyActive,
                             centralizedMarkReference).Where(x => x.Inspectorate.Id == curretnInsp.Id || x.Inspectorate.Code == 0).ToList();
-                        list = loadedCarNames;
                     }
                     else
                     {
-                        var loadedCarNames = GetCarNamesInMarkGroup(markGroup, curretnInsp.Id, onlyActive,
+                        list = GetCarNamesInMarkGroup(markGroup, curretnInsp.Id, onlyActive,
                             centralizedMarkReference).Where(x => x.Inspectorate.Code == 0).ToList();
-                        list = loadedCarNames;
                     }
 
                 }
@@ -112,15 +108,13 @@ namespace IS.DaldeNia.DAL.NSI
                     // records.
                     if (curretnInsp != null)
                     {
-                        var loadedCarNames = GetCarNamesInMarkGroup(markGroup, curretnInsp.Id, onlyActive, centralizedMarkReference)
+                        list = GetCarNamesInMarkGroup(markGroup, curretnInsp.Id, onlyActive, centralizedMarkReference)
                             .Where(x => x.Inspectorate.Id == curretnInsp.Id).ToList();
-                        list = loadedCarNames;
                     }
                     else
                     {
-                        var loadedCarNames = GetCarNamesInMarkGroup(markGroup, 0, onlyActive, true)
+                        list = GetCarNamesInMarkGroup(markGroup, 0, onlyActive, true)
                             .Where(x => x.Inspectorate.Code == 0).ToList();
-                        list = loadedCarNames;
                     }
 
                 }

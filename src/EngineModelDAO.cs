@@ -48,13 +48,11 @@ namespace IS.DaldeNia.DAL.NSI
             {
                 if (!centralizedMarkReference)
                 {
-                    var loadedEngineModels = DbSetView.Where(x => x.Inspectorate.Id == curretnInsp.Id).ToList();
-                    list = loadedEngineModels;
+                    list = DbSetView.Where(x => x.Inspectorate.Id == curretnInsp.Id).ToList();
                 }
                 else
                 {
-                    var loadedEngineModels = DbSetView.Where(x => x.Inspectorate.Code == 0).ToList();
-                    list = loadedEngineModels;
+                    list = DbSetView.Where(x => x.Inspectorate.Code == 0).ToList();
                 }
 
             }
@@ -62,13 +60,11 @@ namespace IS.DaldeNia.DAL.NSI
             {
                 if (curretnInsp != null)
                 {
-                    var loadedEngineModels = DbSetView.Where(x => x.Inspectorate.Id == curretnInsp.Id).ToList();
-                    list = loadedEngineModels;
+                    list = DbSetView.Where(x => x.Inspectorate.Id == curretnInsp.Id).ToList();
                 }
                 else
                 {
-                    var loadedEngineModels = DbSetView.Where(x => x.Inspectorate.Code == 0).ToList();
-                    list = loadedEngineModels;
+                    list = DbSetView.Where(x => x.Inspectorate.Code == 0).ToList();
                 }
 
             }

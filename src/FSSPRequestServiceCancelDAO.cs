@@ -21,10 +21,8 @@ namespace IS.DaldeNia.DAL.NSI
         {
             try
             {
-                    FSSPRequestServiceCancel fSSPRequestServiceCancel = DbSetView
+                return DbSetView
                     .SingleOrDefault(x => x.FSSPRequestService.Id == id);
-
-                return fSSPRequestServiceCancel;
             }
             catch (Exception ex)
             {
@@ -44,10 +42,8 @@ namespace IS.DaldeNia.DAL.NSI
         {
             try
             {
-                FSSPRequestServiceCancel fSSPRequestServiceCancel = DbSetView
+                return DbSetView
                 .SingleOrDefault(x => x.ExternalKey == externalkey);
-
-                return fSSPRequestServiceCancel;
             }
             catch (InvalidOperationException ex)
             {

@@ -34,7 +34,7 @@ namespace IS.DaldeNia.DAL.NSI
                 myConnection.Open();
                 var myCommand = new SqlCommand(command, myConnection) { CommandTimeout = 10000 };
                 myCommand.Parameters.AddRange(parameters);
-                var x = myCommand.ExecuteNonQuery();
+                myCommand.ExecuteNonQuery();
                 myConnection.Close();
             } 
         }

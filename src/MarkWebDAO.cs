@@ -242,8 +242,7 @@ namespace IS.DaldeNia.DAL.NSI
             }
 
             object[] paramObj = new object[3] { onlyActive, carName == null ? (long?)null : carName.Id, inspectorate == null ? (long?)null : inspectorate.Id };
-            var q2 = _unitOfWork.BuildQueryString(query, paramObj);
-            return q2;
+            return _unitOfWork.BuildQueryString(query, paramObj);
         }
     }
 }

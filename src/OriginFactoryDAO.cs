@@ -54,14 +54,10 @@ namespace IS.DaldeNia.DAL.NSI
             }
             else
             {
-                List<OriginFactory> originFactory;
-
                 if (curretnInsp != null)
-                    originFactory = this.DbSetView.Where(x => x.Inspectorate.Id == curretnInsp.Id).ToList();
+                    return this.DbSetView.Where(x => x.Inspectorate.Id == curretnInsp.Id).ToList();
                 else
-                    originFactory = this.DbSetView.Where(x => x.Inspectorate.Code == 0).ToList();
-
-                return originFactory;
+                    return this.DbSetView.Where(x => x.Inspectorate.Code == 0).ToList();
             }
         }
 

@@ -541,9 +541,7 @@ namespace IS.DaldeNia.DAL.NSI
     /// <returns></returns>
     public List<PersonView> GetByPersonNumber(long personNumber)
     {
-      var result = _unitOfWork.ExecuteQuery<PersonView>(@"SELECT * FROM vwPerson WHERE Number = {0}", personNumber).ToList();
-      
-      return result;
+      return _unitOfWork.ExecuteQuery<PersonView>(@"SELECT * FROM vwPerson WHERE Number = {0}", personNumber).ToList();
     }
 
     public bool ChangePersonGroup(long idPerson, bool isPhysical)

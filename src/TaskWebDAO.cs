@@ -32,8 +32,7 @@ namespace IS.DaldeNia.DAL.NSI
             query = query + " AND (Inspector_Id IN (" + ids + ") OR InspectorResponsible_Id IN (" + ids + ")) ";
             if (!string.IsNullOrWhiteSpace(search))
                 query += search;
-            query = _unitOfWork.BuildQueryString(query, startDate, endDate);
-            return query;
+            return _unitOfWork.BuildQueryString(query, startDate, endDate);
         }
 
         public List<TaskTaltatorView> GetAllWithPaging(long inspector_Id, DateTime? startDate, DateTime? endDate, int page, int limit, string sort, string search, List<long> delegatedInspectorsIds, out int count)
