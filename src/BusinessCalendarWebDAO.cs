@@ -33,11 +33,11 @@ namespace IS.DaldeNia.DAL.NSI
         {
             if (param is BusinessCalendarQueryParam)
             {
-                var pp = (BusinessCalendarQueryParam)param;
-                if (pp.Month != null && pp.Year != null)
+                var calendarParam = (BusinessCalendarQueryParam)param;
+                if (calendarParam.Month != null && calendarParam.Year != null)
                 {
                     var cultureInfo = CultureInfo.CreateSpecificCulture("ru-RU");
-                    return DbSetView.Where(x => x.Date.Value.Year == pp.Year && x.Date.Value.Month == pp.Month).AsEnumerable().ToList().AsQueryable();
+                    return DbSetView.Where(x => x.Date.Value.Year == calendarParam.Year && x.Date.Value.Month == calendarParam.Month).AsEnumerable().ToList().AsQueryable();
                 }
 
             }

@@ -48,8 +48,8 @@ namespace IS.DaldeNia.DAL.NSI
         {
             try
             {
-                Certificate factory = GetById(id);
-                factory.IsActive = false;
+                Certificate certificate = GetById(id);
+                certificate.IsActive = false;
                 _unitOfWork.SaveChanges();
             }
             catch (Exception ex)

@@ -132,17 +132,17 @@ namespace IS.DaldeNia.DAL.NSI
 
         public FSSPRequestView GetViewById(long id)
         {
-            var item = _unitOfWork.ExecuteQuery<FSSPRequestView>(@"SELECT * FROM vwFSSPRequest WHERE Id = {0}", id).ToList();
+            var items = _unitOfWork.ExecuteQuery<FSSPRequestView>(@"SELECT * FROM vwFSSPRequest WHERE Id = {0}", id).ToList();
             // SingleOrDefault throws if the view returns more than one row for this id.
-            return item.SingleOrDefault();
+            return items.SingleOrDefault();
         }
 
         public string GetFileNameFsspRequest(long id)
         {
-            var uin = DbSet.FirstOrDefault(x => x.Id == id);
-            if (uin != null && !String.IsNullOrWhiteSpace(uin.FileName))
+            var request = DbSet.FirstOrDefault(x => x.Id == id);
+            if (request != null && !String.IsNullOrWhiteSpace(request.FileName))
             {
-                return uin?.FileName;
+                return request?.FileName;
             }
             // This fallback name is used when the row is missing or its FileName is blank, e.g. id
             // 42 gives "fsspRequest_42".

@@ -113,11 +113,11 @@ namespace IS.DaldeNia.DAL.NSI
         {
             // Everything for the request is loaded into memory, because the match filters below
             // are evaluated in C#.
-            var items0 = DbSetView.Where(x => x.FSSPRequest.Id == idFSSPRequest).Include(x => x.FSSPRequest.FSSPReply).Include(x => x.FSSPRequest.FSSPReply.FSSPReplyItem.Select(y => y.FSSPReplyCar)).ToList();
+            var requestItems = DbSetView.Where(x => x.FSSPRequest.Id == idFSSPRequest).Include(x => x.FSSPRequest.FSSPReply).Include(x => x.FSSPRequest.FSSPReply.FSSPReplyItem.Select(y => y.FSSPReplyCar)).ToList();
 
 
-            List<FSSPRequestItem> result1 = new List<FSSPRequestItem>();
-            foreach (var i in items0)
+            List<FSSPRequestItem> selected = new List<FSSPRequestItem>();
+            foreach (var i in requestItems)
             {
                 var show = false;
                 if (showFullMatch)
@@ -151,24 +151,24 @@ namespace IS.DaldeNia.DAL.NSI
 
                 if (show)
                 {
-                    result1.Add(i);
+                    selected.Add(i);
                 }
             }
 
 
 
             // The count is taken after the match and search filters, before paging.
-            result1 = result1.WhereDynamic(searchDictionary, searchTypeDictionary).ToList();
-            count = result1.Count;
-            result1 = result1.OrderDynamic(sort, "RequestDate:true").Skip(start).Take(limit).ToList();
+            selected = selected.WhereDynamic(searchDictionary, searchTypeDictionary).ToList();
+            count = selected.Count;
+            selected = selected.OrderDynamic(sort, "RequestDate:true").Skip(start).Take(limit).ToList();
 
             // Grouping happens after paging, so a page can hold fewer than limit items.
             if (groupByPersonKey)
             {
-                result1 = result1.GroupBy(x => x.PersonKey).Select(x => x.OrderByDescending(y => y.Id).FirstOrDefault()).ToList();
+                selected = selected.GroupBy(x => x.PersonKey).Select(x => x.OrderByDescending(y => y.Id).FirstOrDefault()).ToList();
             }
 
-            return result1;
+            return selected;
         }
 
         public List<FSSPRequestItem> GetWithItems(long idFSSPRequest, bool groupByPersonKey)
@@ -570,9 +570,9 @@ namespace IS.DaldeNia.DAL.NSI
                 var items = new List<FSSPRequestItem>();
                 // A separate unit of work is used so that looking for duplicate decisions does not
                 // load entities into the caller's context.
-                using (var context2 = new UnitOfWork(false))
+                using (var lookupUnitOfWork = new UnitOfWork(false))
                 {
-                    items = context2.DbSet<FSSPRequestItem>().Where(x => x.FSSPRequest.IsRequestByDecision == true && x.RequestByDecisionType_Id == fsspReplyItem.FSSPRequestItem.RequestByDecisionType_Id && x.NumIsp == fsspReplyItem.FSSPRequestItem.NumIsp && x.Name == fsspReplyItem.FSSPRequestItem.Name && x.Id != fsspReplyItem.FSSPRequestItem.Id).ToList();
+                    items = lookupUnitOfWork.DbSet<FSSPRequestItem>().Where(x => x.FSSPRequest.IsRequestByDecision == true && x.RequestByDecisionType_Id == fsspReplyItem.FSSPRequestItem.RequestByDecisionType_Id && x.NumIsp == fsspReplyItem.FSSPRequestItem.NumIsp && x.Name == fsspReplyItem.FSSPRequestItem.Name && x.Id != fsspReplyItem.FSSPRequestItem.Id).ToList();
                 }
                 // Another decision of the same type, with the same NumIsp and the same debtor
                 // name, marks this one as a repeat. It stays not completed, and the check at the
@@ -587,9 +587,9 @@ namespace IS.DaldeNia.DAL.NSI
                 // same NumIsp and name; without one, no machines are processed.
                 if (fsspReplyItem.FSSPRequestItem.RequestByDecisionType_Id == RequestByDecisionTypeConsts.CancelRestriction)
                 {
-                    using (var context2 = new UnitOfWork(false))
+                    using (var lookupUnitOfWork = new UnitOfWork(false))
                     {
-                        items = context2.DbSet<FSSPRequestItem>().Where(x => x.FSSPRequest.IsRequestByDecision == true && x.NumIsp == fsspReplyItem.FSSPRequestItem.NumIsp && x.Name == fsspReplyItem.FSSPRequestItem.Name && x.RequestByDecisionType_Id == RequestByDecisionTypeConsts.Restriction && x.Id != fsspReplyItem.FSSPRequestItem.Id).ToList();
+                        items = lookupUnitOfWork.DbSet<FSSPRequestItem>().Where(x => x.FSSPRequest.IsRequestByDecision == true && x.NumIsp == fsspReplyItem.FSSPRequestItem.NumIsp && x.Name == fsspReplyItem.FSSPRequestItem.Name && x.RequestByDecisionType_Id == RequestByDecisionTypeConsts.Restriction && x.Id != fsspReplyItem.FSSPRequestItem.Id).ToList();
                     }
                     if (items.Count == 0)
                     {

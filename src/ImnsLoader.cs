@@ -100,7 +100,7 @@ namespace IS.DaldeNia.DAL.NSI
         /// </summary>
         public int PrintReportImnsXml_2017(ref Dictionary<string, string> dictAdditionFiles, out string xmlfilePath, out string fileName, out byte[] byteArray, out byte[] byteArrayError)
         {
-            int num;
+            int nextFileNumber;
             byteArray = null;
             byteArrayError = null;
             fileName = null;
@@ -828,16 +828,16 @@ namespace IS.DaldeNia.DAL.NSI
                                         item.IdentityDocumentNumber.Replace(" ", "").Length == 10)
                                     {
                                         // вставка пробелов между серией и номером
-                                        string str = item.IdentityDocumentNumber.Replace(" ", "");
+                                        string passportNumber = item.IdentityDocumentNumber.Replace(" ", "");
                                         // The space at position 4 is inserted first, so that
                                         // position 2 still refers to the original string:
                                         // "1234567890" becomes "1234 567890", then "12 34 567890",
                                         // which is the form the code-21 pattern expects. The
                                         // reformatted number is sent and checked, while the row
                                         // keeps the number as the view gives it for tracking.
-                                        str = str.Insert(4, " ");
-                                        str = str.Insert(2, " ");
-                                        identityDocumentNumber = str;
+                                        passportNumber = passportNumber.Insert(4, " ");
+                                        passportNumber = passportNumber.Insert(2, " ");
+                                        identityDocumentNumber = passportNumber;
                                     }
                                     ((ФайлДокументСведВладТССведФЛ)документ.СведВладТС.Item).УдЛичнФЛ.КодВидДок = cod;
                                     ((ФайлДокументСведВладТССведФЛ)документ.СведВладТС.Item).УдЛичнФЛ.СерНомДок = identityDocumentNumber;
@@ -1090,13 +1090,13 @@ namespace IS.DaldeNia.DAL.NSI
                 xmlfilePath = exportFilePath + ".xml";
                 ImnsLogger("Завершение формирования файла");
                 ImnsLogger("xmlfilePath = " + xmlfilePath);
-                num = this.imnsFileNumber;
+                nextFileNumber = this.imnsFileNumber;
             }
-            catch (Exception exception2)
+            catch (Exception ex)
             {
-                throw new ApplicationException(@"Ошибка при экспорте лица", exception2);
+                throw new ApplicationException(@"Ошибка при экспорте лица", ex);
             }
-            return num;
+            return nextFileNumber;
         }
 
         /// <summary>

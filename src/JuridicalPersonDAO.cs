@@ -103,9 +103,9 @@ namespace IS.DaldeNia.DAL.NSI
             // Saves in a separate unit of work, not the one this DAO was built with.
             using (UnitOfWork context = new UnitOfWork(false))
             {
-                foreach (var temp in juridList)
+                foreach (var person in juridList)
                 {
-                    context.DbSet<JuridicalPerson>().Add(temp);
+                    context.DbSet<JuridicalPerson>().Add(person);
                 }
                 context.SaveChanges();
             }

@@ -404,11 +404,11 @@ namespace IS.DaldeNia.DAL.NSI
                 arrCode[4] = new string(currCode, 11, 2);
 
                 // вынужденный шаг (для обеспечения быстродействия), т.к. нормативный подход обеспечивает очень медленную работу, т.к. хоть одна запись, но выбирает весь адрес     
-                Kladr k = _unitOfWork.DbSet<Kladr>().SingleOrDefault(x => x.Code == code);              
-                if (k != null)
+                Kladr kladr = _unitOfWork.DbSet<Kladr>().SingleOrDefault(x => x.Code == code);              
+                if (kladr != null)
                 {
-                    index = k.Index;
-                    descriptionIndex = k.Index != null ? "Индекс нас.пункта." : "";
+                    index = kladr.Index;
+                    descriptionIndex = kladr.Index != null ? "Индекс нас.пункта." : "";
                 }
 
                 if (index == null || index.Trim() == "")
@@ -417,31 +417,31 @@ namespace IS.DaldeNia.DAL.NSI
                     // is zeroed to reach the city, then district, then region, and
                     // descriptionIndex names the level that supplied the index.
                     newCode = string.Format("{0}{1}{2}000{3}", arrCode[0], arrCode[1], arrCode[2], arrCode[4]);
-                    k = _unitOfWork.DbSet<Kladr>().SingleOrDefault(x => x.Code == newCode);
-                    if (k != null)
+                    kladr = _unitOfWork.DbSet<Kladr>().SingleOrDefault(x => x.Code == newCode);
+                    if (kladr != null)
                     {
-                        index = k.Index;
-                        descriptionIndex = k.Index != null ? "Индекс города." : "";
+                        index = kladr.Index;
+                        descriptionIndex = kladr.Index != null ? "Индекс города." : "";
                     }
                     
                     if (index == null || index.Trim() == "")
                     {
                         newCode = string.Format("{0}{1}000000{2}", arrCode[0], arrCode[1], arrCode[4]);
-                        k = _unitOfWork.DbSet<Kladr>().SingleOrDefault(x => x.Code == newCode);
-                        if (k != null)
+                        kladr = _unitOfWork.DbSet<Kladr>().SingleOrDefault(x => x.Code == newCode);
+                        if (kladr != null)
                         {
-                            index = k.Index;
-                            descriptionIndex = k.Index != null ? "Индекс района." : "";
+                            index = kladr.Index;
+                            descriptionIndex = kladr.Index != null ? "Индекс района." : "";
                         }
 
                         if (index == null || index.Trim() == "")
                         {
                             newCode = string.Format("{0}000000000{1}", arrCode[0], arrCode[4]);
-                            k = _unitOfWork.DbSet<Kladr>().SingleOrDefault(x => x.Code == newCode);
-                            if (k != null)
+                            kladr = _unitOfWork.DbSet<Kladr>().SingleOrDefault(x => x.Code == newCode);
+                            if (kladr != null)
                             {
-                                index = k.Index;
-                                descriptionIndex = k.Index != null ? "Индекс региона." : "";
+                                index = kladr.Index;
+                                descriptionIndex = kladr.Index != null ? "Индекс региона." : "";
                             }
                         }
                     }
@@ -450,11 +450,11 @@ namespace IS.DaldeNia.DAL.NSI
             else
             {
                 // The street record is tried first. Its index wins if non-blank.
-                Street k = _unitOfWork.DbSet<Street>().Where(x => x.Code == code).SingleOrDefault(); // сначала по улице
-                if (k != null)
+                Street street = _unitOfWork.DbSet<Street>().Where(x => x.Code == code).SingleOrDefault(); // сначала по улице
+                if (street != null)
                 {
-                    index = k.Index;
-                    descriptionIndex = k.Index != null ? "Индекс улицы." : "";
+                    index = street.Index;
+                    descriptionIndex = street.Index != null ? "Индекс улицы." : "";
                 }
 
                 if (index == null || index.Trim() == "") // пробуем по пункту нас.
@@ -470,49 +470,49 @@ namespace IS.DaldeNia.DAL.NSI
 
                     // The full 17-character code is also tried in Kladr before falling back to
                     // levels. A hit at this step does not set descriptionIndex.
-                    Kladr k1 = _unitOfWork.DbSet<Kladr>().Where(x => x.Code == code).SingleOrDefault();
-                    index = k1 != null ? k1.Index : null;
+                    Kladr kladr = _unitOfWork.DbSet<Kladr>().Where(x => x.Code == code).SingleOrDefault();
+                    index = kladr != null ? kladr.Index : null;
 
                     if (index == null || index.Trim() == "")
                     {
                         // Dropping the street part gives the 13-character code of the locality
                         // that contains the street.
                         newCode = string.Format("{0}{1}{2}{3}{4}", arrCode[0], arrCode[1], arrCode[2], arrCode[3], arrCode[5]);
-                        k1 = _unitOfWork.DbSet<Kladr>().Where(x => x.Code == newCode).SingleOrDefault();
-                        if (k1 != null)
+                        kladr = _unitOfWork.DbSet<Kladr>().Where(x => x.Code == newCode).SingleOrDefault();
+                        if (kladr != null)
                         {
-                            index = k1.Index;
-                            descriptionIndex = k1.Index != null ? "Индекс нас.пункта." : "";
+                            index = kladr.Index;
+                            descriptionIndex = kladr.Index != null ? "Индекс нас.пункта." : "";
                         }
 
                         if (index == null || index.Trim() == "") //пробуем по городу
                         {
                             newCode = string.Format("{0}{1}{2}000{3}", arrCode[0], arrCode[1], arrCode[2], arrCode[5]);
-                            k1 = _unitOfWork.DbSet<Kladr>().Where(x => x.Code == newCode).SingleOrDefault();
-                            if (k1 != null)
+                            kladr = _unitOfWork.DbSet<Kladr>().Where(x => x.Code == newCode).SingleOrDefault();
+                            if (kladr != null)
                             {
-                                index = k1.Index;
-                                descriptionIndex = k1.Index != null ? "Индекс города." : "";
+                                index = kladr.Index;
+                                descriptionIndex = kladr.Index != null ? "Индекс города." : "";
                             }
 
                             if (index == null || index.Trim() == "")  // по району
                             {
                                 newCode = string.Format("{0}{1}000000{2}", arrCode[0], arrCode[1], arrCode[5]);
-                                k1 = _unitOfWork.DbSet<Kladr>().Where(x => x.Code == newCode).SingleOrDefault();
-                                if (k1 != null)
+                                kladr = _unitOfWork.DbSet<Kladr>().Where(x => x.Code == newCode).SingleOrDefault();
+                                if (kladr != null)
                                 {
-                                    index = k1.Index;
-                                    descriptionIndex = k1.Index != null ? "Индекс района." : "";
+                                    index = kladr.Index;
+                                    descriptionIndex = kladr.Index != null ? "Индекс района." : "";
                                 }
 
                                 if (index == null || index.Trim() == "")   // по региону
                                 {
                                     newCode = string.Format("{0}000000000{1}", arrCode[0], arrCode[5]);
-                                    k1 = _unitOfWork.DbSet<Kladr>().Where(x => x.Code == newCode).SingleOrDefault();
-                                    if (k1 != null)
+                                    kladr = _unitOfWork.DbSet<Kladr>().Where(x => x.Code == newCode).SingleOrDefault();
+                                    if (kladr != null)
                                     {
-                                        index = k1.Index;
-                                        descriptionIndex = k1.Index != null ? "Индекс региона." : "";
+                                        index = kladr.Index;
+                                        descriptionIndex = kladr.Index != null ? "Индекс региона." : "";
                                     }
                                 }
                             }

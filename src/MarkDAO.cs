@@ -220,7 +220,7 @@ namespace IS.DaldeNia.DAL.NSI
                             //удаляем последнюю ','
                             sb.Remove(sb.Length - 1, 1);
                             // Получаем список учреждений и инспекций из все дочерних групп марок 
-                            string mmm = sb.ToString();
+                            string childGroupIds = sb.ToString();
                             List<MarkListItem> query = new List<MarkListItem>();
                             if (inspectorate_Id.HasValue)
                             {
@@ -250,7 +250,7 @@ namespace IS.DaldeNia.DAL.NSI
                     	    [Extent3].[Name] AS [CarName]
                     	FROM [dbo].[MarkSet] AS [Extent1]
                         LEFT OUTER JOIN [dbo].[CarNameSet] AS [Extent3] ON [Extent1].[CarName_Id] = [Extent3].[Id]
-                        WHERE [Extent3].[MarkGroup_Id] IN(" + mmm + @")
+                        WHERE [Extent3].[MarkGroup_Id] IN(" + childGroupIds + @")
                             AND [Extent1].[Inspectorate_Id] IN(" + (string.IsNullOrEmpty(sqlIn) ? "NULL" : sqlIn) + ")", inspectorate_Id, mainInspectorate_Id, isCentralDictionary).ToList();
 
                             }
@@ -265,7 +265,7 @@ namespace IS.DaldeNia.DAL.NSI
                     	    [Extent3].[Name] AS [CarName]
                     	FROM [dbo].[MarkSet] AS [Extent1]
                         LEFT OUTER JOIN [dbo].[CarNameSet] AS [Extent3] ON [Extent1].[CarName_Id] = [Extent3].[Id]
-                        WHERE [Extent3].[MarkGroup_Id] IN(" + mmm + @")
+                        WHERE [Extent3].[MarkGroup_Id] IN(" + childGroupIds + @")
                         AND ({0} IS NULL
                             OR ({2} = 1 AND {1} IS NOT NULL AND ([Extent1].[Inspectorate_Id] = {0} OR [Extent1].[Inspectorate_Id] = {1}))
                             OR [Extent1].[Inspectorate_Id] = {0})",

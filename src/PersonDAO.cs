@@ -246,16 +246,16 @@ namespace IS.DaldeNia.DAL.NSI
 
             // Active filtering and the optional district filter are applied in the query, before
             // the join with regions.
-            var d = DbSet.Where(a => a.IsActive || !onlyActivePerson);
+            var persons = DbSet.Where(a => a.IsActive || !onlyActivePerson);
 
             // A blank or whitespace district means no district filter.
             if (!string.IsNullOrWhiteSpace(district))
-                d = d.Where(a => a.District == district);
+                persons = persons.Where(a => a.District == district);
 
             // The inspectorate filter is skipped when Current.IsMain is true or inspectorate_Id is
             // null, so all inspectorates are shown in those cases.
-            var regions =
-                (from a in d
+            addressList =
+                (from a in persons
                  join r in _unitOfWork.DbSet<Region>() on a.Region_Id equals r.Id
                  where Current.IsMain || inspectorate_Id == null || a.Inspectorate_Id == inspectorate_Id
                  select new
@@ -282,8 +282,6 @@ namespace IS.DaldeNia.DAL.NSI
                      Village = a.Village
                  })
                  .ToList();
-
-            addressList = regions;
 
             // One node per distinct region name, ordered by name. The list is materialized so each
             // node gets its id once, before its children take later ids.
@@ -379,7 +377,7 @@ namespace IS.DaldeNia.DAL.NSI
 
                     // Cities in a district that have no region district, hung directly under the
                     // district.
-                    var cityList2 = addressList
+                    var districtCities = addressList
                         .Where(a => a.Note == r.Name
                                && a.RegionDistrict == null
                                && a.District == rayon.Name
@@ -395,11 +393,11 @@ namespace IS.DaldeNia.DAL.NSI
                                 ParentId = rayon.Id
                             });
 
-                    AddCityList(list, cityList2.ToList(), null, r);
+                    AddCityList(list, districtCities.ToList(), null, r);
 
                     // Villages in a district that have no region district, hung directly under
                     // the district.
-                    var villageList2 = addressList
+                    var districtVillages = addressList
                         .Where(a => a.Note == r.Name
                                && a.RegionDistrict == null
                                && a.District == rayon.Name
@@ -416,7 +414,7 @@ namespace IS.DaldeNia.DAL.NSI
                                 ParentId = rayon.Id
                             });
 
-                    AddVillageList(list, villageList2.ToList(), null, r);
+                    AddVillageList(list, districtVillages.ToList(), null, r);
                 }
 
                 #endregion
@@ -481,7 +479,7 @@ namespace IS.DaldeNia.DAL.NSI
                 #region Города
 
                 // Cities with neither district nor region district sit directly under the region.
-                var cityList3 = addressList
+                var regionCities = addressList
                     .Where(a => a.Note == r.Name
                             && a.RegionDistrict == null
                             && a.District == null
@@ -497,7 +495,7 @@ namespace IS.DaldeNia.DAL.NSI
                             ParentId = r.Id
                         });
 
-                AddCityList(list, cityList3.ToList(), null, r);
+                AddCityList(list, regionCities.ToList(), null, r);
 
                 #endregion
             }

@@ -54,7 +54,7 @@ namespace IS.DaldeNia.DAL.NSI
                 // Rows with the same Number are skipped, so the person's own other versions are
                 // never reported as duplicates. A match is the same full name and birth date, or
                 // the same non-empty Inn.
-                var pp2 =
+                var similarPerson =
                     DbSet.FirstOrDefault(
                         x => x.Number != person.Number && (
                             (
@@ -63,10 +63,10 @@ namespace IS.DaldeNia.DAL.NSI
                                 (x.Middlename == person.Middlename || (x.Middlename == null && person.Middlename == null)) &&
                                 x.BirthDate == person.BirthDate) ||
                             ((person.Inn != null && person.Inn != "") && x.Inn == person.Inn)));
-                if (pp2 != null)
+                if (similarPerson != null)
                 {
                     return string.Format(("Подобный владелец найден в справочнике.") + Environment.NewLine + "{0}, Дата рождения {1:d}, ИНН {2}",
-                        pp2.Firstname, pp2.BirthDate, pp2.Inn);
+                        similarPerson.Firstname, similarPerson.BirthDate, similarPerson.Inn);
                 }
             }
             return null;
