@@ -828,16 +828,15 @@ namespace IS.DaldeNia.DAL.NSI
                                         item.IdentityDocumentNumber.Replace(" ", "").Length == 10)
                                     {
                                         // вставка пробелов между серией и номером
-                                        string passportNumber = item.IdentityDocumentNumber.Replace(" ", "");
+                                        identityDocumentNumber = item.IdentityDocumentNumber.Replace(" ", "");
                                         // The space at position 4 is inserted first, so that
                                         // position 2 still refers to the original string:
                                         // "1234567890" becomes "1234 567890", then "12 34 567890",
                                         // which is the form the code-21 pattern expects. The
                                         // reformatted number is sent and checked, while the row
                                         // keeps the number as the view gives it for tracking.
-                                        passportNumber = passportNumber.Insert(4, " ");
-                                        passportNumber = passportNumber.Insert(2, " ");
-                                        identityDocumentNumber = passportNumber;
+                                        identityDocumentNumber = identityDocumentNumber.Insert(4, " ");
+                                        identityDocumentNumber = identityDocumentNumber.Insert(2, " ");
                                     }
                                     ((ФайлДокументСведВладТССведФЛ)документ.СведВладТС.Item).УдЛичнФЛ.КодВидДок = cod;
                                     ((ФайлДокументСведВладТССведФЛ)документ.СведВладТС.Item).УдЛичнФЛ.СерНомДок = identityDocumentNumber;
